@@ -1,0 +1,145 @@
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using CyveTor.Client.Win.Migrator.Commands.Migrate.Source;
+using Shared.Storage.DocumentDb;
+using Shared.Storage.Databases;
+using Shared.Storage.Databases.Sql.Timelines;
+using Shared.Storage.Databases.Sql.Timelines.Dto;
+
+namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
+{
+    /// <summary>
+    /// Every write goes through the caller's transaction, so nothing persists unless that
+    /// transaction commits.
+    /// </summary>
+    public class TargetCoreDatabase
+    {
+        private readonly SqlDocumentDatabase sqlDocumentDatabase;
+        private readonly ISqlTimelineDatabaseProvider timelineDatabaseProvider;
+
+        public async Task<SqlChangeLog> GetChangeLogAsync(IDatabaseTransaction transaction, string changeLogKey,
+            CancellationToken cancellationToken)
+        {
+            using (Log.Info("Getting change log"))
+            {
+                var changeLogsDto = await sqlDocumentDatabase.GetAsync<ChangeLogDto>(transaction,
+                    DocumentQuery.All.WithKeys(changeLogKey), cancellationToken)
+                    .ConfigureAwait(false);
+
+                // SingleOrDefault yields null when no document has the key and throws when more
+                // than one does.
+                var changeLogDto = changeLogsDto.SingleOrDefault();
+                return ChangeLogDtoEx.ToChangeLog(changeLogDto);
+            }
+        }
+
+        public async Task<SqlChangeLog> UpdateChangeLogAsync(IDatabaseTransaction transaction,
+            SqlChangeLog changeLog, CancellationToken cancellationToken)
+        {
+            using (Log.Info("Updating change log"))
+            {
+                var changeLogDto = changeLog.ToChangeLogDto();
+                var result = await sqlDocumentDatabase.UpdateAsync(transaction, changeLogDto, cancellationToken)
+                    .ConfigureAwait(false);
+                return ChangeLogDtoEx.ToChangeLog(result);
+            }
+        }
+
+        public Task CreateEnvironmentDocumentAsync(IDatabaseTransaction transaction, string environmentId, CancellationToken cancellationToken)
+        {
+            using (Log.Info("Creating environment"))
+            {
+                var documentDto = new StringPair { Key = environmentId };
+
+                return sqlDocumentDatabase.CreateAsync(transaction, documentDto, cancellationToken);
+            }
+        }
+
+        /// <summary>
+        /// The returned task is not awaited here, so the write may finish after the logging scope
+        /// has closed; the same holds for the other methods that return the store's task directly.
+        /// </summary>
+        public Task<ViewTimeline> CreateViewTimelineAsync(IDatabaseTransaction transaction,
+            SourceTimeline sourceTimeline, string timelineKey, MigrationInfo migrationInfo,
+            CancellationToken cancellationToken)
+        {
+            // When the source timeline needs no remigration, no document is written and the
+            // returned task yields null, so callers must handle a null view.
+            if (!sourceTimeline.CheckIfNeedsToRemigrate(timelineKey, migrationInfo, out var book, out var timelineGuid, out var tagKeys, out var removeTimelineEntryKeys))
+                return Task.FromResult<ViewTimeline>(null);
+
+            using (Log.Info("Creating timeline view"))
+            {
+                var viewTimeline = new ViewTimeline()
+                {
+                    Name = sourceTimeline.Name,
+                    Guid = timelineGuid,
+                    Book = book,
+                    DateCreatedUtc = sourceTimeline.Timestamp,
+                    DateLastModifiedUtc = string.IsNullOrEmpty(sourceTimeline.ModifyTimestamp) ? null : sourceTimeline.ModifyTimestamp,
+                    LatestEntriesHashCode = sourceTimeline.LatestEntriesHashCode,
+                    TotalTimelineEntriesCount = sourceTimeline.TotalEntriesCount,
+                    DateTimeLastChangedUtc = sourceTimeline.LastChangedUtc,
+                    Settings = removeTimelineEntryKeys,
+                    TagKeys = tagKeys,
+                };
+
+                return sqlDocumentDatabase.CreateAsync(transaction, viewTimeline, cancellationToken);
+            }
+        }
+
+        public Task CreateContentRowAsync(IDatabaseTransaction transaction, string changeLogKey,
+            int contentId, byte[] content, CancellationToken cancellationToken)
+        {
+            using (Log.Info("Inserting content"))
+            {
+                var contentTable = timelineDatabaseProvider.GetContentTable(changeLogKey);
+                return transaction.InsertAsync(contentTable, new[]
+                {
+                    new DbRow(contentId, content)
+                }, cancellationToken);
+            }
+        }
+
+        public Task CreateChangeRowAsync(IDatabaseTransaction transaction, string changeLogkey,
+            int lastSequence, int contentId, CancellationToken cancellationToken)
+        {
+            using (Log.Info("Inserting change row"))
+            {
+                // The table name is joined into the SQL text because only values can be bound as
+                // parameters; the sequence number becomes the row ID, so each lastSequence can
+                // appear only once per change log.
+                var sql =
+                    "insert into " + TimelineTables.GetChangesTableName(changeLogkey) +
+                    " (ID, ContentIndex) values (@last_sequence, @content_index)";
+                return transaction.ExecuteAsync(sql,
+                    DbQueryParameter.Create("@last_sequence", lastSequence),
+                    DbQueryParameter.Create("@content_index", contentId), cancellationToken);
+            }
+        }
+
+        /// <summary>
+        /// Despite the name, this adds value to the stored counter rather than replacing it: a
+        /// counter at 40 called with 5 becomes 45. A missing counter is created holding value. Both
+        /// statements run on the caller's transaction.
+        /// </summary>
+        public async Task SetSequenceAsync(IDatabaseTransaction transaction, string name, int value,
+            CancellationToken cancellationToken)
+        {
+            var result = await transaction.ExecuteAsync(
+                "update SequenceCounters set Value = Value + @value" +
+                " where Key = @name"
+                , DbQueryParameter.Create("@name", name),
+                DbQueryParameter.Create("@value", value), cancellationToken).ConfigureAwait(false);
+
+            // ExecuteAsync returns the number of rows the update touched; zero means no row has
+            // this key yet, so the counter is inserted with the given value as its starting point.
+            if (result == 0)
+                await transaction.ExecuteAsync(
+                    "insert into SequenceCounters (Key, value) values (@name, @value)"
+                    , DbQueryParameter.Create("@name", name),
+                    DbQueryParameter.Create("@value", value), cancellationToken).ConfigureAwait(false);
+        }
+    }
+}

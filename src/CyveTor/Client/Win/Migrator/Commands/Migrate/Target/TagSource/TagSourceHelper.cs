@@ -1,0 +1,108 @@
+using System;
+using System.Collections.Generic;
+using System.Dynamic;
+using System.Linq;
+using System.Threading;
+using CyveTor.Client.Win.Migrator.Commands.Migrate.Source;
+using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.TagSource;
+using Newtonsoft.Json;
+
+namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource
+{
+    public static class TagSourceHelper
+    {
+        public static Tuple<int, TagSourceInstanceDocument>[] CreateTagSourceInstanceDocuments(SourceDatabaseReader sourceDatabaseReader
+            , MigrationInfo migrationInfo, CancellationToken cancellationToken)
+        {
+            // Each pair keeps the source instance id so the caller can map it to the new
+            // identifier later.
+            return sourceDatabaseReader.ReadAllTagSourceInstanceDocument(cancellationToken)
+                .SelectIf(sourceDatabaseReader, migrationInfo, cancellationToken)
+                .Select(c => new Tuple<int, TagSourceInstanceDocument>(c.TagSourceInstanceId, c.ToTagSourceInstanceDocument()))
+                .ToArray();
+        }
+
+        public static TagCombinationListDto[] CreateTagSourceInstanceCacheDocuments(SourceDatabaseReader sourceDatabaseReader,
+            Dictionary<int, int> migratedTagSourceInstanceIdMap, CancellationToken cancellationToken)
+        {
+            // Materialized once because every map entry does a linear search over it; an
+            // unmaterialized sequence would re-read the source for each instance.
+            var tagSourceInstanceCacheDocuments = sourceDatabaseReader.ReadAllTagSourceInstanceCacheDocument(cancellationToken)
+                .ToArray();
+            
+            // Iterates the migrated-id map, not the cache documents, so only instances that were
+            // actually migrated get a cache entry, keyed by their new identifier (Value) rather
+            // than the source identifier (Key).
+            return migratedTagSourceInstanceIdMap
+                .Select(c => tagSourceInstanceCacheDocuments
+                    .FirstOrDefault(p => p.InstanceId == c.Key)
+                    .ToTagCombinationListDto(c.Value))
+                .Where(c => c != null)
+                .ToArray();
+        }
+
+        private static IEnumerable<SourceTagSourceInstanceDocument> SelectIf(this IEnumerable<SourceTagSourceInstanceDocument> documents
+            , SourceDatabaseReader sourceDatabaseReader, MigrationInfo migrationInfo, CancellationToken cancellationToken)
+        {
+            foreach (var item in documents)
+            {
+                SourceTagSourceInstanceDocument selectedItem;
+                // Keyboard instances are kept only if the user provider matches the migration;
+                // tag-source instances only if the user matches; every other provider passes
+                // through unchanged.
+                if (item.Provider == MigrateConstants.KeyboardKey)
+                {
+                    selectedItem = item.SelectIfUserProvider(migrationInfo);
+                }
+                else if (item.Provider == MigrateConstants.TagSourceKey)
+                {
+                    selectedItem = item.SelectIfUserMatches(sourceDatabaseReader, cancellationToken);
+                }
+                else
+                {
+                    selectedItem = item;
+                }
+
+                // Filters out instances that do not apply to the migrating user.
+                if (selectedItem == null)
+                {
+                    continue;
+                }
+                yield return selectedItem;
+            }
+        }
+
+        private static TagSourceInstanceDocument ToTagSourceInstanceDocument(this SourceTagSourceInstanceDocument sourceTagSourceInstanceDocument)
+        {
+            return new TagSourceInstanceDocument
+            {
+                Provider = sourceTagSourceInstanceDocument.Provider,
+                CreatedAt = sourceTagSourceInstanceDocument.CreatedAt,
+                UpdatedAt = sourceTagSourceInstanceDocument.UpdatedAt,
+                IsRemoved = sourceTagSourceInstanceDocument.IsRemoved,
+                ProviderSettings = JsonConvert.DeserializeObject<ExpandoObject>(sourceTagSourceInstanceDocument.ProviderSettings ?? string.Empty, DynamicConverter.CreateConverter())
+            };
+        }
+
+        private static TagCombinationListDto ToTagCombinationListDto(this SourceTagSourceInstanceCacheDocument sourceTagSourceInstanceCacheDocument
+            , int id)
+        {
+            if (sourceTagSourceInstanceCacheDocument == null)
+            {
+                return null;
+            }
+
+            var newTagCombinationListDto = new TagCombinationListDto
+            {
+                TagCombinationInstanceId = id
+            };
+            newTagCombinationListDto.TagCombination = sourceTagSourceInstanceCacheDocument.Items
+                .Select(p => new TagCombinationDto(p.TagId, p.Weight))
+                .ToArray();
+            newTagCombinationListDto.TagCombinationInstanceState = sourceTagSourceInstanceCacheDocument
+                .ConvertTagCombinationListState();
+
+            return newTagCombinationListDto;
+        }
+    }
+}

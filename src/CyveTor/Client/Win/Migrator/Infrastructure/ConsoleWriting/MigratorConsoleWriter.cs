@@ -1,0 +1,17 @@
+using Oblatix.ManicTime.Shared;
+
+namespace CyveTor.Client.Win.Migrator.Infrastructure.ConsoleWriting
+{
+    public static class MigratorConsoleWriter
+    {
+        private static readonly object @lock = new object();
+
+        public static void Write(ConsoleEntry entry)
+        {
+            lock (@lock)
+            {
+                ConsoleWriter.WriteLine(entry.ToText(Options.Console), entry.Color);
+            }
+        }
+    }
+}

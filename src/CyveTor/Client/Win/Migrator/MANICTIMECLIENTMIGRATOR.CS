@@ -1,0 +1,53 @@
+namespace CyveTor.Client.Win.Migrator
+{
+    using Autofac;
+    using Finkit.ManicTime.Shared;
+    using Finkit.ManicTime.Shared.AppSettings;
+    using CyveTor.Client.Win.Migrator.Commands.Migrate;
+    using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.ActiveTag;
+    using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core;
+    using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.RecentSearch;
+    using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Statistics;
+    using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource;
+    using Shared.Storage.AppSettings;
+    using Shared.Storage.DocumentDb;
+    using Shared.Storage.QuickBooksSettings;
+    using Shared.Storage.Sqlite.DocumentDb;
+    using Shared.Storage.Sqlite.Sequences;
+    using Shared.Storage.Timesheets;
+    using System.Threading;
+    using System.Threading.Tasks;
+
+    public class MigratorModule : Module
+    {
+        protected override void Load(ContainerBuilder builder)
+        {
+            builder.RegisterType<ApplicationController>().AsSelf();
+            builder.Register<IGlobalAppSettingsSnapshot>(c => c.Resolve<GlobalAppSettings>().Snapshot);
+            builder.Register(c => new SqlDocumentDatabase(c.Resolve<SqliteDocumentDatabaseProvider>(), c.Resolve<SqliteSequence>()));
+            builder.RegisterType<StatisticsDatabase>().AsSelf();
+            builder.RegisterType<QuickBooksSettingsDatabase>().AsSelf();
+            builder.RegisterType<RecentSearchesDatabase>().AsSelf();
+            builder.RegisterType<TagSourceInstanceDatabase>().AsSelf();
+            builder.RegisterType<ProtectedStringCipher>().As<CipherBase>();
+            builder.RegisterType<ProgressReport>().AsSelf();
+            builder.RegisterType<TimesheetDatabase>().AsSelf();
+            builder.RegisterType<SettingsDatabase>().AsSelf();
+            builder.RegisterType<TargetCoreDatabase>().AsSelf();
+            builder.RegisterType<TagCombinationListDatabase>().AsSelf();
+            builder.RegisterType<LastActiveTagDatabase>().AsSelf();
+        }
+    }
+
+    public class MigratorSettingsSourceSource : MemorySettingsSource, IDynamicSettingsSourceUpdater
+    {
+        public MigratorSettingsSourceSource(DynamicSettings settings) : base(settings)
+        {
+        }
+
+        public Task UpdateAsync(DynamicSettings settings, CancellationToken cancellationToken)
+        {
+            return Task.FromResult(true);
+        }
+    }
+}

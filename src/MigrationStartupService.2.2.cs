@@ -1,0 +1,197 @@
+using Oblatix.ManicTime.Shared.Helpers;
+using Oblatix.ManicTime.Shared.StartupServices;
+using CyveTor.Client.Win.Migrator.Commands.Migrate.Source;
+using Shared.Storage;
+using Shared.Storage.Databases;
+using Shared.Storage.Databases.Sql.Timelines;
+using Shared.Storage.Timelines.ChangeLogs;
+using Shared.Storage.Timelines.ChangeLogs.Indexes.EntityKey;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+
+internal partial class MigrationStartupService : IStartupService
+{
+	/// <summary>
+	/// Copies one source timeline into the destination as change records and returns its updated
+	/// change log with the entity keys touched. Returns null when the source has no items, so
+	/// callers must handle a null tuple.
+	/// </summary>
+	private async Task<global::System.Tuple<ChangeLog, EntityKeyItem[]>> CopySourceTimelineInternal( global::Shared.Storage.Timelines.Timeline destinationTimeline, IDatabaseTransaction databaseTransaction, CancellationToken cancellationToken, int sourceItemCount, int totalSourceItemCount, SourceTimeline sourceTimeline, Dictionary<int, int> oldToNewIdsMap )
+	{
+		MigrationContext context = new MigrationContext();
+		context.Timeline = destinationTimeline;
+		context.Owner = this;
+		context.Transaction = databaseTransaction;
+		context.CancellationToken = cancellationToken;
+		using ( ScopeFactory.Create( StringResolver.LookupString( 7399 ), null ) )
+		{
+			MigrationRun run = new MigrationRun();
+			run.Context = context;
+			MigrationLog.Write( StringResolver.LookupString( 7390 ), MessageFormatter2.Format( IdentifierFormatter.Format( TimelineKeys.GetKey( destinationTimeline ) ) ) );
+			if ( sourceItemCount == 0 )
+			{
+				return null;
+			}
+			// Progress weight is this timeline's share of the total scale; integer math truncates,
+			// e.g. scale 1000, 30 of 120 items gives 250. Throws if totalSourceItemCount is zero.
+			run.Progress = ProgressReporter2.Start( this.progressReport, sourceItemCount, StateCodes.GetScale( 3 ) * sourceItemCount / totalSourceItemCount );
+			SqlChangeLog changeLog = await ChangeLogQueries.GetChangeLogAsync( this.targetCoreDatabase, databaseTransaction, TimelineIdResolver.GetId( destinationTimeline ), cancellationToken ).ConfigureAwait( false );
+			run.ChangeLog = changeLog;
+			Dictionary<int, int> activityIdMap = new Dictionary<int, int>();
+			Dictionary<int, int> changeIdMap = new Dictionary<int, int>();
+			Dictionary<int, int> parentIdMap = new Dictionary<int, int>();
+			Dictionary<int, string> nameMap = new Dictionary<int, string>();
+			run.PendingChanges = PendingCounter.Create();
+			Dictionary<string, int> keyIdMap = NameIndexBuilder.Create( ComparerProvider.GetComparer() );
+			Dictionary<string, int> nameIdMap = new Dictionary<string, int>();
+			run.ChangeCount = 0;
+			run.ProcessedCount = 0;
+			run.EntityKeys = EntityCatalog.Create();
+			Action<Change> changeCallback = run.HandleChange;
+			// Changes already in the log are loaded first so the id and name maps are filled
+			// before new records are built from them.
+			Change[] array = ChangeLogLoader.Load( this, SourceResolver.GetMachineId( sourceTimeline ), TimelineKeys.GetKey( destinationTimeline ), activityIdMap, changeIdMap, nameMap, keyIdMap, cancellationToken );
+
+			Change change = array.FirstOrDefault();
+			RandomSequence minRandnum;
+			if ( change == null )
+			{
+				minRandnum = null;
+			}
+			else
+			{
+				minRandnum = SequenceFactory.FromChange( change );
+			}
+			change = array.LastOrDefault();
+			RandomSequence maxRandnum;
+			if ( change == null )
+			{
+				maxRandnum = null;
+			}
+			else
+			{
+				maxRandnum = SequenceFactory.FromChange( change );
+			}
+			int currentRandnum;
+			// Max throws on an empty sequence, so the empty case starts the counter at zero.
+			if ( array.Any() )
+			{
+				currentRandnum = array.Max( ChangeLogSelectors.Instance.ChangeKeyA );
+			}
+			else
+			{
+				currentRandnum = 0;
+			}
+			EnumerableHelper.Each<Change>( array, changeCallback );
+
+			// Collected changes continue from the loaded range, so they take the current max
+			// sequence and counter as their starting point.
+			Change[] array2 = ChangeCollector.Collect( this, SourceResolver.GetMachineId( sourceTimeline ), SourceActivityReader.GetId( sourceTimeline ), activityIdMap, maxRandnum, currentRandnum, cancellationToken );
+			if ( minRandnum == null )
+			{
+				Change change2 = array2.FirstOrDefault();
+				if ( change2 != null )
+				{
+					minRandnum = SequenceFactory.FromChange( change2 );
+				}
+			}
+			Change lastChange2 = array2.LastOrDefault();
+			RandomSequence randomSequence3;
+			if ( lastChange2 == null )
+			{
+				randomSequence3 = null;
+			}
+			else
+			{
+				randomSequence3 = SequenceFactory.FromChange( lastChange2 );
+			}
+			// A later range end replaces the earlier one only when this step produced changes.
+			maxRandnum = randomSequence3 ?? maxRandnum;
+			if ( array2.Any() )
+			{
+				currentRandnum = array2.Max( ChangeLogSelectors.Instance.ChangeKeyB );
+			}
+			EnumerableHelper.Each<Change>( array2, changeCallback );
+
+			IDisposable logBatch = ScopeFactory.Create( StringResolver.LookupString( 7367 ), null );
+			Task pendingTask = null;
+			try
+			{
+				// Each batch of source activities is merged against all maps built so far, so
+				// batches must run in source order.
+				foreach ( SourceActivity[] bulk in EnumerableHelper.Batch<SourceActivity>( ActivitySource.Read( this.sourceDatabaseReader, SourceActivityReader.GetId( sourceTimeline ), cancellationToken ), StateCodes.Get( 17 ) ) )
+				{
+					// The idle scope is closed while a batch is converted and reopened after the
+					// flush is queued.
+					logBatch.Dispose();
+					logBatch = null;
+					using ( ScopeFactory.Create( StringResolver.LookupString( 7221 ), null ) )
+					{
+						Change[] converChangeRecords = ChangeMerger.Merge( this, SourceResolver.GetMachineId( sourceTimeline ), TimelineKeys.GetKey( destinationTimeline ), bulk, activityIdMap, changeIdMap, parentIdMap, nameMap, keyIdMap, nameIdMap, oldToNewIdsMap, maxRandnum, currentRandnum, cancellationToken );
+						// First() and Last() assume every batch yields at least one change and
+						// throw on an empty result.
+						minRandnum = minRandnum ?? SequenceBuilder.FromChange( converChangeRecords.First() );
+						maxRandnum = SequenceBuilder.FromChange( converChangeRecords.Last() );
+						currentRandnum = converChangeRecords.Max( ChangeLogSelectors.Instance.ChangeKeyC );
+						EnumerableHelper.Each<Change>( converChangeRecords, changeCallback );
+					}
+					using ( ScopeFactory.Create( StringResolver.LookupString( 7227 ), null ) )
+					{
+						// Only one flush runs at a time: the previous one must finish before the
+						// next is started, while conversion of this batch overlaps it.
+						if ( pendingTask != null )
+						{
+							await pendingTask.ConfigureAwait( false );
+						}
+					}
+					pendingTask = BackgroundRunner.Run( run.FlushPendingAsync, cancellationToken );
+					logBatch = ScopeFactory.Create( StringResolver.LookupString( 7367 ), null );
+				}
+			}
+			finally
+			{
+				// Null when the loop left between disposing and recreating the scope, which
+				// prevents a double dispose.
+				if ( logBatch != null )
+				{
+					logBatch.Dispose();
+				}
+			}
+
+			using ( ScopeFactory.Create( StringResolver.LookupString( 7227 ), null ) )
+			{
+				// The last queued flush is awaited before counting so all pending changes are
+				// written.
+				if ( pendingTask != null )
+				{
+					await pendingTask.ConfigureAwait( false );
+				}
+			}
+
+			using ( ScopeFactory.Create( StringResolver.LookupString( 7410 ), null ) )
+			{
+				global::System.Tuple<int, int> counts = await CountQuery.ExecuteAsync( this, databaseTransaction, run.PendingChanges, run.ChangeCount, ChangeLogKeys.GetKey( run.ChangeLog ), KeyFormatter.Format( ChangeLogExtractor.GetChangeLog( run.ChangeLog ) ), true, cancellationToken ).ConfigureAwait( false );
+				run.ChangeCount = PairSelector.Select( counts );
+			}
+			ProgressReporter.Complete( run.Progress, sourceItemCount );
+
+			// The change log range is only saved when at least one change was seen in any phase.
+			if ( minRandnum != null )
+			{
+				SqlChangeLog sqlChangeLog = SqlChangeLogWriter.Create( MaxSequenceCalculator.Apply( ChangeLogJoiner.Join( ChangeLogExtractor.GetChangeLog( run.ChangeLog ), minRandnum, maxRandnum, null ), currentRandnum ), ChangeLogKeys.GetKey( run.ChangeLog ) );
+				SqlChangeLog changeLogTmp = await SqlChangeLogFactory.SaveAsync( this.targetCoreDatabase, databaseTransaction, sqlChangeLog, cancellationToken ).ConfigureAwait( false );
+				run.ChangeLog = changeLogTmp;
+			}
+
+			// The follow-up query runs only when the count reports changes.
+			if ( run.ChangeCount > 0 )
+			{
+				await TimelineQueryBuilder.ExecuteAsync( this.targetCoreDatabase, databaseTransaction, MessageFormatter.Concat( StringResolver.LookupString( 7188 ), KeyFormatter.Format( ChangeLogExtractor.GetChangeLog( run.ChangeLog ) ), StringResolver.LookupString( 7174 ) ), run.ChangeCount, cancellationToken ).ConfigureAwait( false );
+			}
+			return global::System.Tuple.Create<ChangeLog, EntityKeyItem[]>( ChangeLogExtractor.GetChangeLog( run.ChangeLog ), EntityKeyBuilder.Build( run.EntityKeys ) );
+		}
+	}
+}

@@ -1,0 +1,104 @@
+using System;
+using CyveTor.Client.Win.Migrator.Commands.Migrate;
+using CyveTor.Client.Win.Migrator.Commands.Migrate.Source;
+using CyveTor.Client.Win.Migrator.Commands.Migrate.Target;
+using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.ActiveTag;
+using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Statistics;
+using CyveTor.Client.Win.Migrator.CommandLineParsing;
+using Finkit.ManicTime.Shared.StartupServices;
+using Shared.Storage.Timesheets;
+using System.Threading;
+using System.Threading.Tasks;
+
+internal partial class MigrationStartupService : IStartupService
+{
+    #region Locals
+    /// <summary>
+    /// Runs the steps one after another, each awaited before the next begins, so a step that throws
+    /// stops every later step. Tags are migrated first, ahead of statistics, last active tags,
+    /// timesheets and favorites.
+    /// </summary>
+    private async Task Migrate(MigrationInfo migrationInfo, CancellationToken cancellationToken)
+    {
+        await MigrateTags(migrationInfo, cancellationToken).ConfigureAwait(false);
+        await MigrateStatistics(cancellationToken).ConfigureAwait(false);
+        await MigrateLastActiveTag(cancellationToken).ConfigureAwait(false);
+        await MigrateTimesheet(migrationInfo, cancellationToken).ConfigureAwait(false);
+        await MigrateFavorites(cancellationToken).ConfigureAwait(false);
+    }
+
+    private async Task MigrateTimesheet(MigrationInfo timesheetItem, CancellationToken cancellationToken)
+    {
+        using (var profiler = ScopeFactory.Create("Timesheets Migration Time", null))
+        {
+            ConsoleLogger.Log(InfoEntryFactory.Create("Migrating Timesheets"));
+
+            var timesheets = sourceDatabaseReader.GetTimesheet(timesheetItem, cancellationToken);
+
+            // Timesheets are added one at a time, each write awaited before the next. If an add
+            // fails, the ones already added stay in the target and the rest are not attempted.
+            foreach (var timesheet in timesheets)
+            {
+                await timesheetDatabase.AddTimesheet(timesheet, cancellationToken).ConfigureAwait(false);
+            }
+        }
+    }
+
+    private async Task MigrateLastActiveTag(CancellationToken cancellationToken)
+    {
+        using (var profiler = ScopeFactory.Create("LastActiveTag Migration Time", null))
+        {
+            ConsoleLogger.Log(InfoEntryFactory.Create("Migrating LastActiveTag"));
+
+            // Each of the four values is read and saved on its own, and a null one is skipped. A
+            // missing last active tag therefore leaves the stopwatch, timer and pomodoro values to
+            // migrate normally.
+            var lastActiveTag = sourceDatabaseReader.GetLastActiveTag(cancellationToken);
+
+            if (lastActiveTag != null)
+            {
+                await lastActiveTagDatabase.SaveLastActiveTag(lastActiveTag, cancellationToken).ConfigureAwait(false);
+            }
+
+            var lastStopwatchTag = sourceDatabaseReader.GetLastStopwatchTag(cancellationToken);
+
+            if (lastStopwatchTag != null)
+            {
+                await lastActiveTagDatabase.SaveLastStopwatchTag(lastStopwatchTag, cancellationToken).ConfigureAwait(false);
+            }
+
+            var lastTimerDurations = sourceDatabaseReader.GetLastTimerDurationValues(cancellationToken);
+
+            if (lastTimerDurations != null)
+            {
+                await lastActiveTagDatabase.SaveTimerDurationValue(lastTimerDurations, cancellationToken).ConfigureAwait(false);
+            }
+
+            var lastPomodoroTag = sourceDatabaseReader.GetLastPomodoroTag(cancellationToken);
+
+            if (lastPomodoroTag != null)
+            {
+                await lastActiveTagDatabase.SaveLastPomodoroTag(lastPomodoroTag, cancellationToken).ConfigureAwait(false);
+            }
+        }
+    }
+
+    private async Task MigrateStatistics(CancellationToken cancellationToken)
+    {
+        // The profiler scope is disposed when the block ends, even on an exception, so the timing
+        // covers the read and all the writes.
+        using (var profiler = ScopeFactory.Create(StringResolver.LookupString(7170), null))
+        {
+            ConsoleLogger.Log(InfoEntryFactory.Create(StringResolver.LookupString(7281)));
+
+            var statisticsGroups = sourceDatabaseReader.GetStatisticsGroups(cancellationToken);
+
+            // An empty source gives no writes, yet the log entry and the timing still run.
+            foreach (var statisticsGroup in statisticsGroups)
+            {
+                await statisticsDatabase.AddStatisticsGroup(statisticsGroup, cancellationToken).ConfigureAwait(false);
+            }
+        }
+    }
+    #endregion
+}
