@@ -1,8 +1,8 @@
 namespace CyveTor.Client.Win.Migrator
 {
     using Autofac;
-    using Finkit.ManicTime.Shared;
-    using Finkit.ManicTime.Shared.AppSettings;
+    using Oblatix.ManicTime.Shared;
+    using Oblatix.ManicTime.Shared.AppSettings;
     using CyveTor.Client.Win.Migrator.Commands.Migrate;
     using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.ActiveTag;
     using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core;
@@ -23,7 +23,7 @@ namespace CyveTor.Client.Win.Migrator
         protected override void Load(ContainerBuilder builder)
         {
             builder.RegisterType<ApplicationController>().AsSelf();
-            builder.Register<IGlobalAppSettingsSnapshot>(c => c.Resolve<GlobalAppSettings>().Snapshot);
+            builder.Register<IGlobalAppSettingsSnapshot>(c => c.Resolve<GlobalAppSettings>().Value);
             builder.Register(c => new SqlDocumentDatabase(c.Resolve<SqliteDocumentDatabaseProvider>(), c.Resolve<SqliteSequence>()));
             builder.RegisterType<StatisticsDatabase>().AsSelf();
             builder.RegisterType<QuickBooksSettingsDatabase>().AsSelf();

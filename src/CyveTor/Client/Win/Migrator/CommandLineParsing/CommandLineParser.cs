@@ -91,6 +91,12 @@ namespace CyveTor.Client.Win.Migrator.CommandLineParsing
         }
     }
 
+    public enum CommandType
+    {
+        Auto,
+        Manual
+    }
+
     /// <summary>
     /// Parameters holds only switches that were seen, keyed by their defined name.
     /// </summary>
@@ -103,6 +109,13 @@ namespace CyveTor.Client.Win.Migrator.CommandLineParsing
         {
             get { return command; }
         }
+
+        /// <summary>
+        /// The command read as a CommandType name, ignoring case; anything else is Auto.
+        /// </summary>
+        public CommandType Type => Enum.GetNames(typeof(CommandType)).Any(n => string.Equals(n, command, StringComparison.OrdinalIgnoreCase))
+            ? (CommandType)Enum.Parse(typeof(CommandType), command, true)
+            : CommandType.Auto;
 
         public IReadOnlyDictionary<string, string> Parameters
         {

@@ -92,6 +92,7 @@ namespace CyveTor.Client.Win.Migrator.Infrastructure
 		{
 			foreach (var a in assemblies)
 				builder.RegisterAssemblyTypes(a);
+			builder.RegisterAssemblyModules(assemblies.ToArray());
 		}
 	}
 }

@@ -79,12 +79,12 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate
 
             using (OperationTimer.Start("CopySourceDatabase", null))
             {
-                var progress = _progressReport.CreateProgress(new FileInfo(_sourceDatabasePath).Length, 2);
+                var progress = _progressReport.GetReporter(new FileInfo(_sourceDatabasePath).Length, 2);
 
                 if (!Directory.Exists(globalAppSettings.StorageSettings.TargetDatabaseDirectory))
                     Directory.CreateDirectory(globalAppSettings.StorageSettings.TargetDatabaseDirectory);
 
-                await FileHelper.CopyFileAsync(_sourceDatabasePath, _workingSourceDatabasePath, true, progress, cancellationToken).ConfigureAwait(false);
+                await Infrastructure.FileHelper.CopyAsync(_sourceDatabasePath, _workingSourceDatabasePath, true, progress, cancellationToken).ConfigureAwait(false);
             }
 
             cancellationToken.ThrowIfCancellationRequested();
@@ -106,7 +106,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate
 
         public Task StopAsync(CancellationToken cancellationToken)
         {
-            if (MigrationStatus.Succeeded)
+            if (MigrationResult.Completed)
             {
                 var globalAppSettings = _appSettings.Value;
                 MigratorConsoleWriter.Write(new ConsoleEntry.Info("Converting to Core database..."));
@@ -121,7 +121,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate
                 MigratorConsoleWriter.Write(new ConsoleEntry.Info("Migration finished."));
             }
 
-            _progressReport.Complete();
+            _progressReport.ReportCompleted();
 
             return Task.FromResult(false);
         }

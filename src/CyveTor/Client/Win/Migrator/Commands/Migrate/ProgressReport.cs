@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using CyveTor.Client.Win.Migrator.Infrastructure.ConsoleWriting;
 
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate
 {
@@ -45,7 +46,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate
             {
                 _progress = progress;
 
-                ConsoleLogger.Log(progress.ToString());
+                MigratorConsoleWriter.Write(new ConsoleEntry.Progress(progress));
             }
         }
     }

@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using Oblatix.ManicTime.Shared;
 
 namespace CyveTor.Client.Win.Migrator.Infrastructure.ConsoleWriting
 {
@@ -11,6 +13,11 @@ namespace CyveTor.Client.Win.Migrator.Infrastructure.ConsoleWriting
         private ConsoleEntry()
         {
         }
+
+        public ConsoleColor Color => this is Error ? ConsoleColor.Red : this is Progress ? ConsoleColor.DarkGray : ConsoleColor.Gray;
+
+        public string ToText(Options options)
+            => this is Progress progress ? progress.Value.ToString(CultureInfo.InvariantCulture) : (this as Error)?.Message ?? ((Info)this).Message;
 
         public class Error : ConsoleEntry
         {

@@ -1,0 +1,64 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Oblatix.ManicTime.Shared;
+
+/// <summary>
+/// Writes log lines to Migrator.log in the logs folder, or to Trace when none is configured.
+/// </summary>
+internal static class Log
+{
+    private static readonly object @lock = new object();
+    private static string logFile;
+
+    public static void Configure(string logsDirectory)
+    {
+        logFile = null;
+        if (logsDirectory == null)
+            return;
+
+        Directory.CreateDirectory(logsDirectory);
+        logFile = Path.Combine(logsDirectory, "Migrator.log");
+    }
+
+    /// <summary>
+    /// Logs the message and returns a timed scope that ends when disposed.
+    /// </summary>
+    public static IDisposable Info(string message)
+    {
+        Write("INFO", message);
+        return OperationTimer.Start(message, null);
+    }
+
+    public static void Warning(string message) => Write("WARN", message);
+
+    public static void Error(Exception exception) => Write("ERROR", exception.ToString());
+
+    private static void Write(string level, string message)
+    {
+        var line = $"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} {level} {message}";
+        lock (@lock)
+        {
+            if (logFile == null)
+                Trace.WriteLine(line);
+            else
+                File.AppendAllText(logFile, line + Environment.NewLine);
+        }
+    }
+}
+
+internal static class Logger
+{
+    public static IDisposable StartScope(string name, object context) => OperationTimer.Start(name, context);
+
+    public static void Warning(string message) => Log.Warning(message);
+}
+
+internal static class ScopeFactory
+{
+    public static IDisposable Create(string name, object context) => OperationTimer.Start(name, context);
+
+    public static IDisposable Start(string name, object context) => Create(name, context);
+
+    public static IDisposable BeginScope(string name, object context) => Create(name, context);
+}
