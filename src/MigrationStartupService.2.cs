@@ -3,19 +3,13 @@ using Oblatix.ManicTime.Shared.ApplicationLogging;
 using Oblatix.ManicTime.Shared.StartupServices;
 using CyveTor.Client.Win.Migrator.Commands.Migrate;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.DataSource;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.TagSource;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Target;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Server;
-using ManicTime.Shared.Server;
 using Newtonsoft.Json;
 using Shared.Storage;
 using Shared.Storage.Timelines.ChangeLogs;
 using Shared.Storage.Timelines.ChangeLogs.Schema;
-using Shared.Storage.Timelines.Settings;
-using Shared.Storage.Timelines.Tags;
-using Shared.Storage.Timelines.Timeline;
-using Shared.String;
 using Shared.ValidatableTypes;
 using System;
 using System.Collections.Generic;
@@ -171,11 +165,11 @@ internal partial class MigrationStartupService : IStartupService
                 var changes = new List<Change>();
                 RandomSequence randomSequence = null;
                 var j = 0;
-                // Only folder ids that are keys of changeLogBaseFolders are read, and the read is
-                // skipped entirely when there are none.
+                // Only folder ids that are not yet keys of changeLogBaseFolders are read, and the
+                // read is skipped entirely when there are none.
                 var uniqueIds = groupsById.Values.Where(gbg => gbg.FolderId.HasValue).Select(gbg => gbg.FolderId.Value)
                     .Distinct()
-                    .Where(id => changeLogBaseFolders.ContainsKey(id))
+                    .Where(id => !changeLogBaseFolders.ContainsKey(id))
                     .ToArray();
                 var sourceFoldersById = new Dictionary<int, SourceFolder>();
 
@@ -188,7 +182,7 @@ internal partial class MigrationStartupService : IStartupService
                 foreach (var group in
                     groupKeys.Select(key => groupsById.Values.First(g => g.KeyHash == key)))
                 {
-                    MigrateGroupChanges(
+                    MigrateSingleGroupChanges(
                         schemaName,
                         changelogSchema,
                         group.Id,
@@ -227,9 +221,9 @@ internal partial class MigrationStartupService : IStartupService
                 .ToArray();
 
             var foldersByKeyDistinct =
-                folderByKey.Select(f => f.Id).Distinct().Where(id => changeLogBaseFolders.ContainsKey(id)).ToArray();
+                folderByKey.Select(f => f.Id).Distinct().Where(id => !changeLogBaseFolders.ContainsKey(id)).ToArray();
 
-            // If no folder id is a change log base folder, nothing is migrated.
+            // If every folder is already a change log base folder, nothing is migrated.
             if (!foldersByKeyDistinct.Any())
                 return new Change[0];
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Oblatix.ManicTime.Shared.Helpers;
-using Oblatix.ManicTime.Shared.Logging;
 using Oblatix.ManicTime.Shared.StartupServices;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source;
 using Shared.Storage;
@@ -136,7 +135,7 @@ partial class MigrationStartupService : IStartupService
 
 			// Only activities in the application schema are recorded in the id map.
 			if (schema.Name == ChangeLogSchemas.Application.Name)
-				activityIdMap.Add(sourceActivity.Id, activityChange.EntityId);
+				activityIdMap.Add((int)sourceActivity.Id, activityChange.EntityId);
 		}
 
 		return allChanges.ToArray();

@@ -50,7 +50,7 @@ internal partial class MigrationStartupService : IStartupService
         await MigrateTimesheetsAsync(migrationInfo, cancellationToken).ConfigureAwait(false);
 
         // Set only after every migration step has finished; an exception in any step skips it.
-        CommandLineParameter.Action(x => x.WasMigration, true);
+        MigrationResult.Completed = true;
 
         return default(StartupServiceStartResult);
     }
@@ -75,9 +75,9 @@ internal partial class MigrationStartupService : IStartupService
                 && (settings.IsServerEnabled == false
                     || (settings.IsServerEnabled == null && string.Equals(settings.ServerUrl, ServerDefaults.Instance.ServerUrl))))
             {
-                using (IGlobalAppSettingsUpdater updater = await globalAppSettings.GetUpdaterAsync(cancellationToken).ConfigureAwait(false))
+                using (IGlobalAppSettingsUpdater updater = await globalAppSettings.BeginUpdateAsync(cancellationToken).ConfigureAwait(false))
                 {
-                    updater.SetValue(StringResolver.LookupString(8140), settings.ServerUrl);
+                    updater.Set(StringResolver.LookupString(8140), settings.ServerUrl);
                     await updater.SaveAsync(cancellationToken).ConfigureAwait(false);
                 }
             }

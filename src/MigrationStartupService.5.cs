@@ -37,8 +37,8 @@ internal partial class MigrationStartupService : IStartupService
 			}
 			// Progress weight is this timeline's share of the total scale; integer math truncates,
 			// e.g. scale 1000, 30 of 120 items gives 250. Throws if totalSourceItemCount is zero.
-			run.Progress = ProgressReporter2.Start( this.progressReport, sourceItemCount, StateCodes.GetScale( 3 ) * sourceItemCount / totalSourceItemCount );
-			SqlChangeLog changeLog = await ChangeLogQueries.GetChangeLogAsync( this.targetCoreDatabase, databaseTransaction, TimelineIdResolver.GetId( destinationTimeline ), cancellationToken ).ConfigureAwait( false );
+			run.Progress = this.progressReport.GetReporter( sourceItemCount, StateCodes.GetScale( 3 ) * sourceItemCount / totalSourceItemCount );
+			SqlChangeLog changeLog = await this.targetCoreDatabase.GetChangeLogAsync( databaseTransaction, TimelineIdResolver.GetId( destinationTimeline ), cancellationToken ).ConfigureAwait( false );
 			run.ChangeLog = changeLog;
 			Dictionary<int, int> activityIdMap = new Dictionary<int, int>();
 			Dictionary<int, int> changeIdMap = new Dictionary<int, int>();
@@ -176,20 +176,20 @@ internal partial class MigrationStartupService : IStartupService
 				global::System.Tuple<int, int> counts = await CountQuery.ExecuteAsync( this, databaseTransaction, run.PendingChanges, run.ChangeCount, ChangeLogKeys.GetKey( run.ChangeLog ), KeyFormatter.Format( ChangeLogExtractor.GetChangeLog( run.ChangeLog ) ), true, cancellationToken ).ConfigureAwait( false );
 				run.ChangeCount = PairSelector.Select( counts );
 			}
-			ProgressReporter.Complete( run.Progress, sourceItemCount );
+			run.Progress( sourceItemCount );
 
 			// The change log range is only saved when at least one change was seen in any phase.
 			if ( minRandnum != null )
 			{
 				SqlChangeLog sqlChangeLog = SqlChangeLogWriter.Create( MaxSequenceCalculator.Apply( ChangeLogJoiner.Join( ChangeLogExtractor.GetChangeLog( run.ChangeLog ), minRandnum, maxRandnum, null ), currentRandnum ), ChangeLogKeys.GetKey( run.ChangeLog ) );
-				SqlChangeLog changeLogTmp = await SqlChangeLogFactory.SaveAsync( this.targetCoreDatabase, databaseTransaction, sqlChangeLog, cancellationToken ).ConfigureAwait( false );
+				SqlChangeLog changeLogTmp = await this.targetCoreDatabase.UpdateChangeLogAsync( databaseTransaction, sqlChangeLog, cancellationToken ).ConfigureAwait( false );
 				run.ChangeLog = changeLogTmp;
 			}
 
 			// The follow-up query runs only when the count reports changes.
 			if ( run.ChangeCount > 0 )
 			{
-				await TimelineQueryBuilder.ExecuteAsync( this.targetCoreDatabase, databaseTransaction, MessageFormatter.Concat( StringResolver.LookupString( 7188 ), KeyFormatter.Format( ChangeLogExtractor.GetChangeLog( run.ChangeLog ) ), StringResolver.LookupString( 7174 ) ), run.ChangeCount, cancellationToken ).ConfigureAwait( false );
+				await this.targetCoreDatabase.SetSequenceAsync( databaseTransaction, MessageFormatter.Concat( StringResolver.LookupString( 7188 ), KeyFormatter.Format( ChangeLogExtractor.GetChangeLog( run.ChangeLog ) ), StringResolver.LookupString( 7174 ) ), run.ChangeCount, cancellationToken ).ConfigureAwait( false );
 			}
 			return global::System.Tuple.Create<ChangeLog, EntityKeyItem[]>( ChangeLogExtractor.GetChangeLog( run.ChangeLog ), EntityKeyBuilder.Build( run.EntityKeys ) );
 		}

@@ -5,7 +5,8 @@ using CyveTor.Client.Win.Migrator.Commands.Migrate.Target;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.ActiveTag;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Statistics;
 using CyveTor.Client.Win.Migrator.CommandLineParsing;
-using Finkit.ManicTime.Shared.StartupServices;
+using CyveTor.Client.Win.Migrator.Infrastructure.ConsoleWriting;
+using Oblatix.ManicTime.Shared.StartupServices;
 using Shared.Storage.Timesheets;
 using System.Threading;
 using System.Threading.Tasks;
@@ -31,7 +32,7 @@ internal partial class MigrationStartupService : IStartupService
     {
         using (var profiler = ScopeFactory.Create("Timesheets Migration Time", null))
         {
-            ConsoleLogger.Log(InfoEntryFactory.Create("Migrating Timesheets"));
+            MigratorConsoleWriter.Write(new ConsoleEntry.Info("Migrating Timesheets"));
 
             var timesheets = sourceDatabaseReader.GetTimesheet(timesheetItem, cancellationToken);
 
@@ -48,7 +49,7 @@ internal partial class MigrationStartupService : IStartupService
     {
         using (var profiler = ScopeFactory.Create("LastActiveTag Migration Time", null))
         {
-            ConsoleLogger.Log(InfoEntryFactory.Create("Migrating LastActiveTag"));
+            MigratorConsoleWriter.Write(new ConsoleEntry.Info("Migrating LastActiveTag"));
 
             // Each of the four values is read and saved on its own, and a null one is skipped. A
             // missing last active tag therefore leaves the stopwatch, timer and pomodoro values to
@@ -89,7 +90,7 @@ internal partial class MigrationStartupService : IStartupService
         // covers the read and all the writes.
         using (var profiler = ScopeFactory.Create(StringResolver.LookupString(7170), null))
         {
-            ConsoleLogger.Log(InfoEntryFactory.Create(StringResolver.LookupString(7281)));
+            MigratorConsoleWriter.Write(new ConsoleEntry.Info(StringResolver.LookupString(7281)));
 
             var statisticsGroups = sourceDatabaseReader.GetStatisticsGroups(cancellationToken);
 

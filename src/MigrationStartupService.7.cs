@@ -5,6 +5,7 @@ using Oblatix.ManicTime.Shared;
 using Oblatix.ManicTime.Shared.StartupServices;
 using CyveTor.Client.Win.Migrator.Commands.Migrate;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource;
+using CyveTor.Client.Win.Migrator.Infrastructure.ConsoleWriting;
 using Shared.Storage.QuickBooksSettings;
 
 partial class MigrationStartupService : IStartupService
@@ -13,7 +14,7 @@ partial class MigrationStartupService : IStartupService
     {
         using (ScopeFactory.BeginScope(StringResolver.LookupString(7583), null))
         {
-            ConsoleLogger.Log(InfoEntryFactory.Create(StringResolver.LookupString(7562)));
+            MigratorConsoleWriter.Write(new ConsoleEntry.Info(StringResolver.LookupString(7562)));
 
             var recentSearches = sourceDatabaseReader.ReadRecentSearches(migrationInfo, token);
             // A null result means there is nothing to migrate, and the step ends without writing.
@@ -28,7 +29,7 @@ partial class MigrationStartupService : IStartupService
     {
         using (ScopeFactory.BeginScope(StringResolver.LookupString(7663), null))
         {
-            ConsoleLogger.Log(InfoEntryFactory.Create(StringResolver.LookupString(7622)));
+            MigratorConsoleWriter.Write(new ConsoleEntry.Info(StringResolver.LookupString(7622)));
 
             QuickBooksSettings settings = sourceDatabaseReader.ReadQuickBooksSettings(token);
             // A null result leaves the new settings storage untouched.
@@ -43,7 +44,7 @@ partial class MigrationStartupService : IStartupService
     {
         using (ScopeFactory.BeginScope(StringResolver.LookupString(7463), null))
         {
-            ConsoleLogger.Log(InfoEntryFactory.Create(StringResolver.LookupString(7444)));
+            MigratorConsoleWriter.Write(new ConsoleEntry.Info(StringResolver.LookupString(7444)));
 
             // The four calls share one settings value by reference and run in this order; each
             // works on what the previous one left in it.
@@ -61,7 +62,7 @@ partial class MigrationStartupService : IStartupService
     {
         using (ScopeFactory.BeginScope(StringResolver.LookupString(7426), null))
         {
-            ConsoleLogger.Log(InfoEntryFactory.Create(StringResolver.LookupString(7537)));
+            MigratorConsoleWriter.Write(new ConsoleEntry.Info(StringResolver.LookupString(7537)));
 
             // Maps each old tag source instance id to the id assigned by the new storage; tag
             // combinations are read through this map, so it must be filled before they are read.
@@ -71,10 +72,10 @@ partial class MigrationStartupService : IStartupService
             foreach (var tagLevel in tagLevels)
             {
                 var sourceTagLevelId = tagLevel.Item1;
-                var createdTagLevelDocument = await tagSourceInstanceDatabase.CreateTagSourceInstance(tagLevel.Item2, token).ConfigureAwait(false);
+                var createdTagLevelDocument = await tagSourceInstanceDatabase.SaveAsync(tagLevel.Item2, token).ConfigureAwait(false);
                 // Dictionary.Add throws if the reader yields the same source id twice, ending the
                 // step with an exception.
-                tagLevelIdMapping.Add(sourceTagLevelId, createdTagLevelDocument.InstanceId);
+                tagLevelIdMapping.Add(sourceTagLevelId, createdTagLevelDocument.TagSourceInstanceId);
             }
 
             // Tag combinations are read only after every tag source instance exists in the new

@@ -84,7 +84,7 @@ internal partial class MigrationStartupService : IStartupService
         sqlDatabase =
             SqlDatabaseFactory.Create(sqlDatabaseProvider,
                 ConnectionStringResolver.Resolve(
-                    AppSettingsAccessor.GetSnapshot(globalAppSettings).Get<string>(StringResolver.LookupString(7845)),
+                    globalAppSettings.Value.Get<string>(StringResolver.LookupString(7845)),
                     TargetConfigReader.Read(configuration)));
     }
 

@@ -3,6 +3,7 @@ namespace CyveTor.Client.Win.Migrator
     using Autofac;
     using Oblatix.ManicTime.Shared;
     using Oblatix.ManicTime.Shared.AppSettings;
+    using Oblatix.ManicTime.Shared.DeviceInformation;
     using CyveTor.Client.Win.Migrator.Commands.Migrate;
     using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.ActiveTag;
     using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core;
@@ -11,9 +12,13 @@ namespace CyveTor.Client.Win.Migrator
     using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource;
     using Shared.Storage.AppSettings;
     using Shared.Storage.DocumentDb;
+    using Shared.Storage.Databases.Sql.Timelines;
     using Shared.Storage.QuickBooksSettings;
+    using Shared.Storage.Sqlite;
     using Shared.Storage.Sqlite.DocumentDb;
     using Shared.Storage.Sqlite.Sequences;
+    using Shared.Storage.Timelines;
+    using Shared.Storage.Timelines.ChangeLogs.Indexes.EntityKey;
     using Shared.Storage.Timesheets;
     using System.Threading;
     using System.Threading.Tasks;
@@ -36,6 +41,11 @@ namespace CyveTor.Client.Win.Migrator
             builder.RegisterType<TargetCoreDatabase>().AsSelf();
             builder.RegisterType<TagCombinationListDatabase>().AsSelf();
             builder.RegisterType<LastActiveTagDatabase>().AsSelf();
+            builder.RegisterType<SqliteConnectionStringFactory>().As<ISqliteConnectionStringFactory>();
+            builder.RegisterType<SqlTimelineDatabaseProvider>().As<ISqlTimelineDatabaseProvider>();
+            builder.RegisterType<TimelineService>().As<ITimelineService>();
+            builder.RegisterType<ChangeLogEntityKeyIndexDatabase>().As<IChangeLogEntityKeyIndexDatabase>();
+            builder.RegisterType<DeviceInfoReader>().As<IDeviceInfoReader>();
         }
     }
 

@@ -33,6 +33,16 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate
             get { return _sourceTimelineIdToTargetTimelineMap; }
         }
 
+        /// <summary>
+        /// The id of the server settings already in the target, if any.
+        /// </summary>
+        public int? ExistingServerSettingsId { get; set; }
+
+        /// <summary>
+        /// A server tags source migrates only when its ApiVersion equals this.
+        /// </summary>
+        public string TargetManicTimeApiVersion { get; set; }
+
         public void SetPrimaryServer(int? primarySourceServerId)
         {
             PrimarySourceServerId = primarySourceServerId;

@@ -75,5 +75,13 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         {
             return key.ToMd5Hash().ToLower();
         }
+
+        /// <summary>
+        /// The form hashes are compared in: a hash given in any case comes back lower case.
+        /// </summary>
+        public static string GetKeyHash(string keyHash)
+        {
+            return keyHash.ToLowerInvariant();
+        }
     }
 }

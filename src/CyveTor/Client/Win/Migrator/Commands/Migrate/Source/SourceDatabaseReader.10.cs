@@ -1,7 +1,4 @@
-using Finkit.ManicTime.Shared;
 using Newtonsoft.Json;
-using Shared.Storage;
-using Shared.Storage.Sqlite;
 using System;
 using System.Collections.Generic;
 using System.Threading;

@@ -1,14 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using com.oblatix.CyveTor.ClientMetadata;
-using Oblatix.CyveTor.Shared;
-using Oblatix.CyveTor.Shared.Database;
-using Oblatix.CyveTor.Shared.Database.Contracts;
-using Oblatix.CyveTor.Shared.Database.Readers;
-using Oblatix.CyveTor.Shared.Database.Source;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Plugins.FreshBooks;
-using Timeline = Oblatix.CyveTor.Shared.Timeline;
 
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 {

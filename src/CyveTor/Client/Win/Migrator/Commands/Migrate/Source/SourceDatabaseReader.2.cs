@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using Finkit.ManicTime.Shared.Database;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.ActiveTag;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Plugins.FreshBooks;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.QuickBooksExport;
@@ -9,9 +8,7 @@ using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.RecentSearch;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Server;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.TagSource;
 using Newtonsoft.Json;
-using SqlBuilder;
 using System.Data.SqlServerCe;
-using CyveTor.Client.Win.Migrator.CommandLineParsing;
 
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 {
@@ -96,7 +93,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         /// enumeration starts and stays open until the caller finishes or disposes the enumerator.
         /// Callers must enumerate fully or dispose, or the connection is held open.
         /// </summary>
-        public IEnumerable<SourceTimeline> GetTimelines(CancellationToken cancellationToken = default)
+        public IEnumerable<SourceTimeline> GetTimelinesFromTimelineTable(CancellationToken cancellationToken = default)
         {
             using (TimelineDb.Instrumentation.CodeMarkers.Marker("SourceDatabaseReader.GetTimelines"))
             {

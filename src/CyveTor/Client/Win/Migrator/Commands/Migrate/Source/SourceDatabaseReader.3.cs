@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using Shared.Storage.Sqlite;
 
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 {

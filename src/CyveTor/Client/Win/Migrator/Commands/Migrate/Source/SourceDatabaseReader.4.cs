@@ -2,8 +2,6 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Data.SqlServerCe;
 using System.Threading;
-using Shared.Storage.Helpers;
-using Shared.Storage.Sqlite;
 
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 {

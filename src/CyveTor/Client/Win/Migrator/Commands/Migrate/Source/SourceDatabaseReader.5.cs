@@ -4,8 +4,6 @@ using System.Data.SqlServerCe;
 using System.Linq;
 using System.Threading;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Statistics;
-using Shared.Storage;
-using Shared.Storage.Sqlite;
 
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 {

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlServerCe;
 using System.Threading;
-using Oblatix.ManicTime.Shared.Entities;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Statistics;
-using Shared.Storage.Sqlite;
 
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 {

@@ -3,12 +3,6 @@ using System.Collections.Generic;
 using System.Data.SqlServerCe;
 using System.Threading;
 
-using Shared.CorruptionHunting;
-using Shared.FileResources;
-using Shared.FileResources.SqlCe;
-using Shared.MessageBuilder;
-using Shared.Storage.Sqlite;
-
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Statistics;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Timesheets;
 
@@ -35,7 +29,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 			// The scope, connection and reader stay open while the caller consumes rows. They are
 			// disposed when enumeration finishes, when the enumerator is disposed early, or when
 			// an exception is thrown.
-			using ( ScopeFactory.Begin( nameof( GetGroupStatisticsSource ), null ) )
+			using ( ScopeFactory.BeginScope( nameof( GetGroupStatisticsSource ), null ) )
 			using ( var ds = SqlCeResource.Open( this.ConnectionString, ct ) )
 				using ( var reader = SqliteHelper.Execute( ds, sql ).GetEnumerator() )
 			{
@@ -74,7 +68,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 		/// <summary>
 		/// This query has no ORDER BY, so callers must not rely on row order.
 		/// </summary>
-		public IEnumerable<SourceDbStatisticsGroup> GetStatisticsGroups( CancellationToken ct )
+		public IEnumerable<SourceDbStatisticsGroup> GetStatisticsGroupsSource( CancellationToken ct )
 		{
 			ct.ThrowIfCancellationRequested();
 
@@ -84,7 +78,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 				FROM
 					[StatisticsGroup]";
 
-			using ( ScopeFactory.Begin( nameof( GetStatisticsGroups ), null ) )
+			using ( ScopeFactory.BeginScope( nameof( GetStatisticsGroups ), null ) )
 			using ( var ds = SqlCeResource.Open( ConnectionString, ct ) )
 				using ( var reader = SqliteHelper.Execute( ds, sql ).GetEnumerator() )
 			{
@@ -110,7 +104,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 		/// Also unordered. StatisticsGroupId and Guid may be null in the source, so they map to
 		/// nullable values.
 		/// </summary>
-		public IEnumerable<SourceDbStatistics> GetStatistics( CancellationToken ct )
+		public IEnumerable<SourceDbStatistics> GetStatisticsSource( CancellationToken ct )
 		{
 			ct.ThrowIfCancellationRequested();
 
@@ -120,7 +114,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 				FROM
 					[Statistics]";
 
-			using ( ScopeFactory.Begin( nameof( GetStatistics ), null ) )
+			using ( ScopeFactory.BeginScope( nameof( GetStatistics ), null ) )
 			using ( var ds = SqlCeResource.Open( this.ConnectionString, ct ) )
 				using ( var reader = SqliteHelper.Execute( ds, sql ).GetEnumerator() )
 			{
@@ -157,7 +151,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 				FROM
 					[TimeSheet]";
 
-			using ( ScopeFactory.Begin( nameof( GetTimeSheets ), null ) )
+			using ( ScopeFactory.BeginScope( nameof( GetTimeSheets ), null ) )
 			using ( var ds = SqlCeResource.Open( this.ConnectionString, ct ) )
 				using ( var reader = SqliteHelper.Execute( ds, sql ).GetEnumerator() )
 			{

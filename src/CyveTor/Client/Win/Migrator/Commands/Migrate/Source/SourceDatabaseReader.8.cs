@@ -4,11 +4,9 @@ using System.Collections.Generic;
 using System.Data.SqlServerCe;
 using System.IO;
 using System.Threading;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.List;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Timesheets;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.TagShortcuts;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.TagSource;
-using ManicTime.Shared.Logging;
 using Newtonsoft.Json;
 
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source

@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.SqlServerCe;
 using System.Linq;
 using System.Threading;
-using Oblatix.ManicTime.Shared.Database;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.ActiveTag;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.PinnedTags;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Statistics;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 {
@@ -33,6 +34,12 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
             _instanceName = instanceName;
             _isDefaultInstanceName = isDefaultInstanceName;
         }
+
+        public string ServerUrl { get; set; }
+
+        public bool? IsServerEnabled { get; set; }
+
+        public Dictionary<string, string> Values { get; set; }
     }
 
     /// <summary>
@@ -46,7 +53,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         /// <summary>
         /// Null group and group list ids mean the activity belongs to no group.
         /// </summary>
-        private readonly int? _groupId;
+        private int? _groupId;
         private readonly int? _groupListId;
         private readonly DateTimeOffset _startTime;
         private readonly DateTimeOffset _endTime;
@@ -104,5 +111,38 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
             _endTime = endTime;
             _textData = textData;
         }
+
+        public SourceActivity()
+        {
+        }
+
+        public SourceActivity(int id, DateTime startLocalTime, DateTime endLocalTime, int revision, DateTime createdAt,
+            DateTime updatedAt, TimeSpan duration)
+        {
+            Id = id;
+            StartLocalTime = startLocalTime;
+            EndLocalTime = endLocalTime;
+        }
+
+        public long Id { get; set; }
+
+        public long TimelineId { get; set; }
+
+        /// <summary>
+        /// The same group as GroupId.
+        /// </summary>
+        public long ActivityGroupId
+        {
+            get { return _groupId ?? 0; }
+            set { _groupId = (int)value; }
+        }
+
+        public bool IsDeleted { get; set; }
+
+        public DateTime StartLocalTime { get; set; }
+
+        public DateTime EndLocalTime { get; set; }
+
+        public SourceTag Tag { get; set; }
     }
 }

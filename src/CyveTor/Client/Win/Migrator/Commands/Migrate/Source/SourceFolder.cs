@@ -1,3 +1,5 @@
+using System;
+
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 {
     /// <summary>
@@ -11,7 +13,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 
         public int Color { get; }
 
-        public string Key { get; }
+        public string Key { get; set; }
 
         public SourceFolder(int folderId, string displayName, int color, string key)
         {
@@ -19,6 +21,28 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
             DisplayName = displayName;
             Color = color;
             Key = key;
+            Id = folderId;
+            Name = displayName;
         }
+
+        public SourceFolder()
+        {
+        }
+
+        public int Id { get; set; }
+
+        public DateTime CreatedAt { get; set; }
+
+        public int FolderTypeId { get; set; }
+
+        public string ParentKey { get; set; }
+
+        public string Name { get; set; }
+
+        public bool InternalIsDeleted { get; set; }
+
+        public string KeyHash => Key?.ToLowerInvariant();
+
+        public int SortOrder => Id;
     }
 }

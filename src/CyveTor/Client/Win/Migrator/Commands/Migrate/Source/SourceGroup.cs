@@ -1,3 +1,5 @@
+using System;
+
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 {
     /// <summary>
@@ -37,7 +39,38 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
             Key = key;
             DeleteWhenNotUsed = deleteWhenNotUsed;
             SkipColor = skipColor;
+            Id = groupId;
+            Name = displayName;
         }
+
+        public SourceGroup()
+        {
+        }
+
+        public SourceGroup(int id, string text, int groupTypeId, int computerId)
+        {
+            Id = id;
+            Name = text;
+            GroupListId = groupTypeId;
+        }
+
+        public int Id { get; set; }
+
+        public int GroupListId { get; set; }
+
+        public DateTime CreatedAt { get; set; }
+
+        public string Name { get; set; }
+
+        public string SearchKeyword { get; set; }
+
+        public int SearchTypeId { get; set; }
+
+        public string KeyHash => Key?.ToLowerInvariant();
+
+        public int SortOrder => Id;
+
+        public int? ParentGroupId { get; set; }
 
         /// <summary>
         /// Returns a copy with FolderId cleared and every other value kept, leaving this instance

@@ -22,6 +22,23 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
             DeleteWhenNotUsed = deleteWhenNotUsed;
             Color = color;
             GroupIds = groupIds;
+            Id = groupListId;
         }
+
+        public SourceGroupList()
+        {
+        }
+
+        public SourceGroupList(int id, string text, int groupTypeId, int itemCount, int[] groupIds)
+            : this(id, false, null, groupIds)
+        {
+            Name = text;
+        }
+
+        public int Id { get; set; }
+
+        public string Name { get; set; }
+
+        public string JsonProperties { get; set; }
     }
 }

@@ -23,6 +23,15 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source.ActiveTag
         public string LastBreakNotes { get; set; }
     }
 
+    /// <summary>
+    /// The tags and notes the tag controller used last.
+    /// </summary>
+    public class SourceLastActiveTagController
+    {
+        public string[] LastTags { get; set; }
+        public string LastNotes { get; set; }
+    }
+
     public class SourceLastStopwatchTag
     {
         public string[] LastTags { get; set; }

@@ -1,3 +1,5 @@
+using System;
+
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source.TagSource
 {
     /// <summary>
@@ -16,5 +18,35 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source.TagSource
         public string SerializedSettings { get; set; }
 
         public int DocumentId { get; set; }
+
+        public SourceTagSourceInstanceDocument()
+        {
+        }
+
+        /// <summary>
+        /// A row of the document table; a numeric TagSourceInstanceId becomes DocumentId.
+        /// </summary>
+        public SourceTagSourceInstanceDocument(string Guid, string TagSourceInstanceId, string Document, DateTime Modified)
+        {
+            this.Guid = Guid;
+            DocumentId = int.TryParse(TagSourceInstanceId, out var id) ? id : 0;
+            this.Document = Document;
+            this.Modified = Modified;
+        }
+
+        /// <summary>
+        /// The instance's row id: the same value as DocumentId.
+        /// </summary>
+        public int Id
+        {
+            get { return DocumentId; }
+            set { DocumentId = value; }
+        }
+
+        public string Guid { get; set; }
+
+        public string Document { get; set; }
+
+        public DateTime Modified { get; set; }
     }
 }

@@ -1,4 +1,4 @@
-using Oblatix.CyveTor.Shared.TimeSheet;
+using Oblatix.ManicTime.Shared.TimeSheet;
 
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Timesheets
 {

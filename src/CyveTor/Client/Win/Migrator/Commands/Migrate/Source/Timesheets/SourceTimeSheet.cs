@@ -1,6 +1,6 @@
+using System;
 using System.Xml.Serialization;
-using Oblatix.CyveTor.Shared.Database.Source;
-using Oblatix.CyveTor.Shared.TimeSheet;
+using Oblatix.ManicTime.Shared.TimeSheet;
 
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Timesheets
 {
@@ -27,5 +27,33 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Timesheets
         public string Name { get; set; }
         
         public string NameTranslationKey { get; set; }
+
+        public int Id { get; set; }
+
+        public DateTime Day { get; set; }
+
+        public string PersonId { get; set; }
+
+        public DateTime? StartTime { get; set; }
+
+        public DateTime? EndTime { get; set; }
+
+        public int? TimelineId { get; set; }
+
+        public string Value { get; set; }
+
+        public string Comment { get; set; }
+
+        public DateTime? CommentChangedAt { get; set; }
+
+        public int TimeSheetId { get; set; }
+
+        public int? Key { get; set; }
+
+        public long ClientId { get; set; }
+
+        public long? CategoryId { get; set; }
+
+        public DateTime Date { get; set; }
     }
 }

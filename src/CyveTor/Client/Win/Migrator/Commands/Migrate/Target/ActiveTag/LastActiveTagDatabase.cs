@@ -1,5 +1,7 @@
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.ActiveTag;
 using Shared.Storage.DocumentDb;
 
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.ActiveTag
@@ -44,6 +46,30 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.ActiveTag
         public async Task UpdateLastTimerDurationsAsync(LastTimerDurations lastTimerDurations, CancellationToken cancellationToken)
         {
             await _documentDatabase.CreateAsync(lastTimerDurations, cancellationToken).ConfigureAwait(false);
+        }
+
+        // The Save methods convert an old value to its new type and store it through the matching
+        // Update method.
+        public Task SaveLastActiveTag(SourceLastActiveTagController source, CancellationToken cancellationToken)
+        {
+            return UpdateLastActiveTagControllerAsync(new LastActiveTagController(source.LastTags, source.LastNotes), cancellationToken);
+        }
+
+        public Task SaveLastStopwatchTag(SourceLastStopwatchTag source, CancellationToken cancellationToken)
+        {
+            return UpdateLastStopwatchTagAsync(new LastStopwatchTag(source.LastTags, source.LastNotes), cancellationToken);
+        }
+
+        public Task SaveTimerDurationValue(SourceLastTimerDurations source, CancellationToken cancellationToken)
+        {
+            return UpdateLastTimerDurationsAsync(new LastTimerDurations(source.LastTimerDurationList?
+                .Select(d => new LastDurationKeyValuePair(d.Key, d.Value)).ToList()), cancellationToken);
+        }
+
+        public Task SaveLastPomodoroTag(SourceLastPomodoroTag source, CancellationToken cancellationToken)
+        {
+            return UpdateLastPomodoroTagAsync(new LastPomodoroTag(new TagNoteCombination(source.LastWorkTags, source.LastWorkNotes),
+                new TagNoteCombination(source.LastBreakTags, source.LastBreakNotes)), cancellationToken);
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -17,6 +18,28 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
     {
         private readonly SqlDocumentDatabase sqlDocumentDatabase;
         private readonly ISqlTimelineDatabaseProvider timelineDatabaseProvider;
+
+        public TargetCoreDatabase(SqlDocumentDatabase sqlDocumentDatabase, ISqlTimelineDatabaseProvider timelineDatabaseProvider)
+        {
+            this.sqlDocumentDatabase = sqlDocumentDatabase;
+            this.timelineDatabaseProvider = timelineDatabaseProvider;
+            // Change logs, pairs and settings are keyed by their key; views by Guid, with the
+            // store's id written back into Id.
+            sqlDocumentDatabase.Configure(DocumentConfiguration.Create<ChangeLogDto>()
+                .MapTo(keyFunction: x => x.Key, toKey: k => k));
+            sqlDocumentDatabase.Configure(DocumentConfiguration.Create<StringPair>()
+                .MapTo(keyFunction: x => x.Key, toKey: k => k));
+            sqlDocumentDatabase.Configure(DocumentConfiguration.Create<DatabaseSettingsDto>()
+                .MapTo(keyFunction: x => DatabaseSettingsDto.DocumentKey, toKey: k => k));
+            sqlDocumentDatabase.Configure(DocumentConfiguration.Create<ViewTimeline>()
+                .IndexSource(function: x => x.Id)
+                .MapTo(keyFunction: x => x.Guid, toKey: k => k)
+                .ApplyMetadata((x, metadata) =>
+                {
+                    x.Id = metadata.Id;
+                    return x;
+                }));
+        }
 
         public async Task<SqlChangeLog> GetChangeLogAsync(IDatabaseTransaction transaction, string changeLogKey,
             CancellationToken cancellationToken)
@@ -43,6 +66,18 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
                 var result = await sqlDocumentDatabase.UpdateAsync(transaction, changeLogDto, cancellationToken)
                     .ConfigureAwait(false);
                 return ChangeLogDtoEx.ToChangeLog(result);
+            }
+        }
+
+        /// <summary>
+        /// Replaces the stored settings document with these values, or creates it.
+        /// </summary>
+        public Task UpdateSettingsAsync(IDatabaseTransaction transaction, IReadOnlyDictionary<string, string> values,
+            CancellationToken cancellationToken)
+        {
+            using (Log.Info("Updating settings"))
+            {
+                return sqlDocumentDatabase.UpdateAsync(transaction, new DatabaseSettingsDto { Values = values }, cancellationToken);
             }
         }
 

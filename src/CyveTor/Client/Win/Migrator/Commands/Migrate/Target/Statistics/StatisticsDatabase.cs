@@ -1,5 +1,7 @@
+using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Statistics;
 using Shared.Storage.DocumentDb;
 using System;
+using System.Globalization;
 using System.Text;
 using System.Threading.Tasks;
 using System.Threading;
@@ -31,6 +33,19 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Statistics
             if (statisticsGroup.Timestamp == null)
                 return await _documentDatabase.CreateAsync(statisticsGroup, cancellationToken).ConfigureAwait(false);
             return await _documentDatabase.UpdateAsync(statisticsGroup, cancellationToken).ConfigureAwait(false);
+        }
+        /// <summary>
+        /// Stores one old statistics row as a new group named by the row id, since groups are keyed
+        /// by name. Its one group statistic is keyed by the row's group; the row's timeline, day,
+        /// group list and duration have no place in the new group.
+        /// </summary>
+        public Task<StatisticsGroupDto> AddStatisticsGroup(SourceDbStatisticsGroup sourceGroup, CancellationToken cancellationToken)
+        {
+            var groupKey = sourceGroup.GroupId.ToString(CultureInfo.InvariantCulture);
+            var statistics = StatisticsDto.CreateGroupStatisticsDto(key: groupKey, name: groupKey, color: 0, schemaName: null, statisticsType: null,
+                groupKeys: new[] { new StatisticsGroupKeyDto(groupKey, 0) }, folderKeys: new string[0], @operator: null, isVisible: true);
+            return SaveAsync(new StatisticsGroupDto(name: sourceGroup.Id.ToString(CultureInfo.InvariantCulture), statisticsGroupType: 0,
+                displayOrder: sourceGroup.Id, chartType: null, groupBy: null, statistics: new[] { statistics }), cancellationToken);
         }
     }
 }

@@ -18,7 +18,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource
             // identifier later.
             return sourceDatabaseReader.ReadAllTagSourceInstanceDocument(cancellationToken)
                 .SelectIf(sourceDatabaseReader, migrationInfo, cancellationToken)
-                .Select(c => new Tuple<int, TagSourceInstanceDocument>(c.TagSourceInstanceId, c.ToTagSourceInstanceDocument()))
+                .Select(c => new Tuple<int, TagSourceInstanceDocument>(c.DocumentId, c.ToTagSourceInstanceDocument()))
                 .ToArray();
         }
 
@@ -35,7 +35,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource
             // than the source identifier (Key).
             return migratedTagSourceInstanceIdMap
                 .Select(c => tagSourceInstanceCacheDocuments
-                    .FirstOrDefault(p => p.InstanceId == c.Key)
+                    .FirstOrDefault(p => p.TagSourceInstanceId == c.Key)
                     .ToTagCombinationListDto(c.Value))
                 .Where(c => c != null)
                 .ToArray();
@@ -50,13 +50,13 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource
                 // Keyboard instances are kept only if the user provider matches the migration;
                 // tag-source instances only if the user matches; every other provider passes
                 // through unchanged.
-                if (item.Provider == MigrateConstants.KeyboardKey)
+                if (item.ServiceProviderId == MigrateConstants.KeyboardKey)
                 {
-                    selectedItem = item.SelectIfUserProvider(migrationInfo);
+                    selectedItem = ServerTags.ServerTagsHelper.MigrateDocument(item, migrationInfo);
                 }
-                else if (item.Provider == MigrateConstants.TagSourceKey)
+                else if (item.ServiceProviderId == MigrateConstants.TagSourceKey)
                 {
-                    selectedItem = item.SelectIfUserMatches(sourceDatabaseReader, cancellationToken);
+                    selectedItem = FreshBooks.FreshBooksHelper.MigrateDocument(item, sourceDatabaseReader, cancellationToken);
                 }
                 else
                 {
@@ -76,11 +76,11 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource
         {
             return new TagSourceInstanceDocument
             {
-                Provider = sourceTagSourceInstanceDocument.Provider,
-                CreatedAt = sourceTagSourceInstanceDocument.CreatedAt,
-                UpdatedAt = sourceTagSourceInstanceDocument.UpdatedAt,
-                IsRemoved = sourceTagSourceInstanceDocument.IsRemoved,
-                ProviderSettings = JsonConvert.DeserializeObject<ExpandoObject>(sourceTagSourceInstanceDocument.ProviderSettings ?? string.Empty, DynamicConverter.CreateConverter())
+                ServiceProviderId = sourceTagSourceInstanceDocument.ServiceProviderId,
+                Name = sourceTagSourceInstanceDocument.Name,
+                StartingTags = sourceTagSourceInstanceDocument.StartingTags,
+                IsApprovedTagSource = sourceTagSourceInstanceDocument.IsApprovedTagSource,
+                Settings = JsonConvert.DeserializeObject<ExpandoObject>(sourceTagSourceInstanceDocument.SerializedSettings ?? string.Empty, DynamicConverter.CreateConverter())
             };
         }
 
@@ -96,8 +96,8 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource
             {
                 TagCombinationInstanceId = id
             };
-            newTagCombinationListDto.TagCombination = sourceTagSourceInstanceCacheDocument.Items
-                .Select(p => new TagCombinationDto(p.TagId, p.Weight))
+            newTagCombinationListDto.TagCombination = sourceTagSourceInstanceCacheDocument.Tags
+                .Select(p => new TagCombinationDto(p.Tags, p.Notes))
                 .ToArray();
             newTagCombinationListDto.TagCombinationInstanceState = sourceTagSourceInstanceCacheDocument
                 .ConvertTagCombinationListState();

@@ -1,3 +1,5 @@
+using System;
+
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Plugins.FreshBooks
 {
     /// <summary>
@@ -13,5 +15,25 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Plugins.FreshBooks
         public string TimeZone { get; set; }
         public string Json256Value { get; set; }
         public byte[] Json { get; set; }
+
+        public SourceFreshBooksDailyTimeEntryPerProjectDocument()
+        {
+        }
+
+        public SourceFreshBooksDailyTimeEntryPerProjectDocument(string Guid, string DailyTimeEntryDateUniqueIdentifier, string Document, DateTime Modified)
+        {
+            this.Guid = Guid;
+            this.DailyTimeEntryDateUniqueIdentifier = DailyTimeEntryDateUniqueIdentifier;
+            this.Document = Document;
+            this.Modified = Modified;
+        }
+
+        public string Guid { get; set; }
+        public string DailyTimeEntryDateUniqueIdentifier { get; set; }
+        public string Document { get; set; }
+        public DateTime Modified { get; set; }
+        public string Date { get; set; }
+        public string ProjectId { get; set; }
+        public string[] PluginOwnedTimeEntryIds { get; set; }
     }
 }

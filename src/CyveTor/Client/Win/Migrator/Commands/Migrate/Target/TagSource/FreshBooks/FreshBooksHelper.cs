@@ -34,7 +34,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource.FreshBoo
                 Documents = documents.Select(d => new FreshBooksDailyTimeEntryPerProjectDocument
                 {
                     PluginOwnedTimeEntryIds = d.PluginOwnedTimeEntryIds,
-                    Index = $"{d.Index_Date}_{d.Index_ProjectId}"
+                    Index = $"{d.Date}_{d.ProjectId}"
                 }).ToArray()
             };
 

@@ -1,0 +1,18 @@
+namespace CyveTor.Client.Win.Migrator.Commands.Migrate
+{
+    /// <summary>
+    /// Service provider ids of the tag sources whose settings need migrating.
+    /// </summary>
+    public static class MigrateConstants
+    {
+        /// <summary>
+        /// The server tags provider.
+        /// </summary>
+        public const string KeyboardKey = "ServerTags";
+
+        /// <summary>
+        /// The invoicing plugin's provider.
+        /// </summary>
+        public const string TagSourceKey = "FreshBooks";
+    }
+}

@@ -1,0 +1,12 @@
+namespace Oblatix.ManicTime.Shared.TimeSheet
+{
+    /// <summary>
+    /// How a rounded duration is rounded.
+    /// </summary>
+    public enum RoundingOption
+    {
+        Nearest,
+        Up,
+        Down
+    }
+}
