@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using CyveTor.Client.Win.Migrator.Commands.Migrate;
 using Mono.Data.Sqlite;
@@ -18,8 +19,6 @@ namespace Migrator.Tests
     /// </summary>
     internal sealed class Migration : IDisposable
     {
-        public const string CoreFileName = "ManicTimeCore.db";
-
         public Migration(params string[] sql)
         {
             DataDir = Path.Combine(Path.GetTempPath(), "migrator-" + Guid.NewGuid().ToString("N"));
@@ -30,7 +29,7 @@ namespace Migrator.Tests
 
         public string DataDir { get; }
         public string SourcePath => Path.Combine(DataDir, "old.sdf");
-        public string CorePath => Path.Combine(DataDir, CoreFileName);
+        public string CorePath => Path.Combine(DataDir, FileName("CoreDbFileName"));
         public string Output { get; private set; }
 
         public int Run(params string[] args) => Run(CancellationToken.None, args);
@@ -66,6 +65,12 @@ namespace Migrator.Tests
         public List<JObject> Documents(string collection)
             => Query($"SELECT Key, Json FROM Documents WHERE Collection = '{collection}' ORDER BY Id")
                 .Select(r => { var o = JObject.Parse((string)r[1]); o["$key"] = (string)r[0]; return o; }).ToList();
+
+        /// <summary>
+        /// A file name the migration gives (a constant of MigrateConfigurationStartupService).
+        /// </summary>
+        public static string FileName(string constant)
+            => (string)typeof(MigrateConfigurationStartupService).GetField(constant, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 
         public static void Execute(string path, string sql)
         {
