@@ -131,11 +131,13 @@ internal partial class MigrationStartupService : IStartupService
 					using ( ScopeFactory.Create( StringResolver.LookupString( 7221 ), null ) )
 					{
 						Change[] converChangeRecords = ChangeMerger.Merge( this, SourceResolver.GetMachineId( sourceTimeline ), TimelineKeys.GetKey( destinationTimeline ), bulk, activityIdMap, changeIdMap, parentIdMap, nameMap, keyIdMap, nameIdMap, oldToNewIdsMap, maxRandnum, currentRandnum, cancellationToken );
-						// First() and Last() assume every batch yields at least one change and
-						// throw on an empty result.
-						minRandnum = minRandnum ?? SequenceBuilder.FromChange( converChangeRecords.First() );
-						maxRandnum = SequenceBuilder.FromChange( converChangeRecords.Last() );
-						currentRandnum = converChangeRecords.Max( ChangeLogSelectors.Instance.ChangeKeyC );
+						// A batch whose activities were all skipped yields no changes and keeps the range.
+						if ( converChangeRecords.Any() )
+						{
+							minRandnum = minRandnum ?? SequenceBuilder.FromChange( converChangeRecords.First() );
+							maxRandnum = SequenceBuilder.FromChange( converChangeRecords.Last() );
+							currentRandnum = converChangeRecords.Max( ChangeLogSelectors.Instance.ChangeKeyC );
+						}
 						EnumerableHelper.Each<Change>( converChangeRecords, changeCallback );
 					}
 					using ( ScopeFactory.Create( StringResolver.LookupString( 7227 ), null ) )
