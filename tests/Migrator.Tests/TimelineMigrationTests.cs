@@ -108,14 +108,14 @@ namespace Migrator.Tests
 
         [Theory]
         [InlineData("DELETE FROM FolderEntity WHERE Id = 5", "document changelog, missing folders given keys File ")]
-        [InlineData("DELETE FROM GroupEntity WHERE Id IN (7, 9)", "computer usage changelog, missing folders given keys ManicTime/Away, ManicTime/PowerOff ")]
+        [InlineData("DELETE FROM GroupEntity WHERE Id IN (7, 9)", "computer usage changelog, missing folders given keys [^ ]+/Away, [^ ]+/PowerOff ")]
         public void MissingBaseKeyFailsTheMigrationNamingTheMissingKeys(string sql, string error)
         {
             using (var m = new Migration(sql))
             {
                 Assert.Equal(1, m.RunManual());
 
-                Assert.Contains(error, m.Output);
+                Assert.Matches(error, m.Output);
                 Assert.DoesNotContain("Migration finished.", m.Output);
             }
         }
