@@ -106,6 +106,23 @@ namespace Migrator.Tests
             }
         }
 
+        [Fact]
+        public void TimelineOfAnotherNameGetsItsOwnChangeLogWithoutBaseFoldersOrGroups()
+        {
+            using (var m = new Migration("INSERT INTO TimelineEntity VALUES (5, '2020-01-08 08:00:00', 'tags', 'Tags', 'ServerTags', 1)",
+                "INSERT INTO ActivityEntity VALUES (20, 5, 1, 0, '2020-01-08 09:00:00', '2020-01-08 09:15:00', 1, '0b1c2d3e-0000-4000-8000-000000000020', 'Notes - Word', 'Notes', '')"))
+            {
+                Assert.Equal(0, m.RunManual());
+
+                var names = Names.Concat(new[] { "Tags" }).ToArray();
+                Assert.Equal(names, m.Documents("Timeline").Select(t => (string)t["Key"]));
+                Assert.Equal(names, m.Documents("ViewTimeline").Select(v => (string)v["Name"]));
+                Assert.Equal(new[] { "Folder:root", "Folder:office", "Group:winword", "Activity:" },
+                    Changes(m, "Tags").Select(c => c["type"] + ":" + c["values"]["Key"]));
+                Assert.Equal(4, Changes(m, "Applications").Count(c => (string)c["type"] == "Activity"));
+            }
+        }
+
         [Theory]
         [InlineData("DELETE FROM FolderEntity WHERE Id = 5", "document changelog, missing folders given keys File ")]
         [InlineData("DELETE FROM GroupEntity WHERE Id IN (7, 9)", "computer usage changelog, missing folders given keys [^ ]+/Away, [^ ]+/PowerOff ")]

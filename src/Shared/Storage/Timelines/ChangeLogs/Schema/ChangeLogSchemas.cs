@@ -58,9 +58,9 @@ namespace Shared.Storage.Timelines.ChangeLogs.Schema
         private static readonly ChangeLogSchema[] All = { Application, Document, ComputerUsage };
 
         /// <summary>
-        /// Throws for a name that is none of the schemas.
+        /// The known schema of that name; for any other name a schema of that name with the shared layout.
         /// </summary>
         public static ChangeLogSchema Get(string name)
-            => All.Single(s => s.Name == name);
+            => All.SingleOrDefault(s => s.Name == name) ?? new ChangeLogSchema(name, Entities);
     }
 }
