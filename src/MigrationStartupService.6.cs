@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using CyveTor.Client.Win.Migrator.Commands.Migrate;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Target;
@@ -22,7 +24,7 @@ internal partial class MigrationStartupService : IStartupService
     private async Task Migrate(MigrationInfo migrationInfo, CancellationToken cancellationToken)
     {
         await MigrateTags(migrationInfo, cancellationToken).ConfigureAwait(false);
-        await MigrateStatistics(cancellationToken).ConfigureAwait(false);
+        await MigrateStatistics(migrationInfo, cancellationToken).ConfigureAwait(false);
         await MigrateLastActiveTag(cancellationToken).ConfigureAwait(false);
         await MigrateTimesheet(migrationInfo, cancellationToken).ConfigureAwait(false);
         await MigrateFavorites(cancellationToken).ConfigureAwait(false);
@@ -84,7 +86,7 @@ internal partial class MigrationStartupService : IStartupService
         }
     }
 
-    private async Task MigrateStatistics(CancellationToken cancellationToken)
+    private async Task MigrateStatistics(MigrationInfo migrationInfo, CancellationToken cancellationToken)
     {
         // The profiler scope is disposed when the block ends, even on an exception, so the timing
         // covers the read and all the writes.
@@ -92,12 +94,36 @@ internal partial class MigrationStartupService : IStartupService
         {
             MigratorConsoleWriter.Write(new ConsoleEntry.Info(StringResolver.LookupString(7281)));
 
-            var statisticsGroups = sourceDatabaseReader.GetStatisticsGroups(cancellationToken);
+            var statisticsGroups = sourceDatabaseReader.GetStatisticsGroups(cancellationToken).ToArray();
 
             // An empty source gives no writes, yet the log entry and the timing still run.
+            if (!statisticsGroups.Any())
+                return;
+
+            // Each statistic names its group as the change log of its timeline's schema holds it.
+            var schemaNames = sourceDatabaseReader.GetTimelines(cancellationToken)
+                .Where(t => migrationInfo.SourceTimelineIdToTargetTimelineMap.ContainsKey(t.Id))
+                .ToDictionary(t => t.Id, SourceResolver.GetMachineId);
+            var groups = sourceDatabaseReader.GetGroups(statisticsGroups.Select(s => s.GroupId).Distinct().ToArray(), cancellationToken)
+                .ToDictionary(g => g.Id);
+            var groupLists = sourceDatabaseReader.GetGroupLists(statisticsGroups.Select(s => s.GroupListId).Distinct().ToArray(), cancellationToken)
+                .ToDictionary(g => g.Id);
+            // One target group per source group list, updated as later rows of the list add statistics.
+            var targetGroups = new Dictionary<int, StatisticsGroupDto>();
+
             foreach (var statisticsGroup in statisticsGroups)
             {
-                await statisticsDatabase.AddStatisticsGroup(statisticsGroup, cancellationToken).ConfigureAwait(false);
+                if (!schemaNames.TryGetValue(statisticsGroup.TimelineId, out var schemaName)
+                    || !groups.TryGetValue(statisticsGroup.GroupId, out var group)
+                    || !groupLists.TryGetValue(statisticsGroup.GroupListId, out var groupList))
+                {
+                    Log.Warning($"Statistics {statisticsGroup.Id} skipped: timeline {statisticsGroup.TimelineId}, group {statisticsGroup.GroupId} or group list {statisticsGroup.GroupListId} not found");
+                    continue;
+                }
+
+                targetGroups.TryGetValue(groupList.Id, out var targetGroup);
+                targetGroups[groupList.Id] = await statisticsDatabase.AddStatisticsGroup(targetGroup, groupList.Name, targetGroups.Count,
+                    schemaName, group.Name, cancellationToken).ConfigureAwait(false);
             }
         }
     }

@@ -72,7 +72,7 @@ internal partial class MigrationStartupService
 
     private async Task MigrateStatisticsAsync(MigrationInfo migrationInfo, CancellationToken cancellationToken)
     {
-        await MigrateStatistics(cancellationToken).ConfigureAwait(false);
+        await MigrateStatistics(migrationInfo, cancellationToken).ConfigureAwait(false);
         await ConfigurateRecentSearches(migrationInfo, cancellationToken).ConfigureAwait(false);
     }
 

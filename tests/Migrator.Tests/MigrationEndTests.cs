@@ -8,15 +8,17 @@ namespace Migrator.Tests
     public class MigrationEndTests
     {
         [Fact]
-        public void StatisticsGroupsAreCreatedWithTheIdsTheStoreAssigns()
+        public void StatisticsAreGroupedByGroupListAndNameTheGroupsOfTheirSchema()
         {
-            using (var migration = new Migration())
+            // A second day of Word adds nothing; timeline 4 was not migrated, so its row is skipped.
+            using (var migration = new Migration("INSERT INTO StatisticsGroupEntity VALUES (4, 1, '2020-01-07 00:00:00', 1, 1, 100), (5, 4, '2020-01-07 00:00:00', 1, 3, 100)"))
             {
                 Assert.Equal(0, migration.RunManual());
 
                 var groups = migration.Documents("#7498");
-                Assert.Equal(new[] { 1, 2, 3 }, groups.Select(g => (int)g["StatisticsGroupId"]));
-                Assert.Equal(new[] { "1", "2", "4" }, groups.Select(g => (string)g["Statistics"][0]["GroupKeys"][0]["Key"]));
+                Assert.Equal(new[] { "Applications", "Documents" }, groups.Select(g => (string)g["Name"]));
+                Assert.Equal(new[] { "Applications:Word=Word", "Applications:Excel=Excel", "Documents:example.com=example.com" },
+                    groups.SelectMany(g => g["Statistics"]).Select(s => s["SchemaName"] + ":" + s["Name"] + "=" + string.Join(",", s["GroupKeys"].Select(k => k["Key"]))));
             }
         }
 

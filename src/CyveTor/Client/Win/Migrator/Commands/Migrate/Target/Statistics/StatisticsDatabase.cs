@@ -1,7 +1,6 @@
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Statistics;
 using Shared.Storage.DocumentDb;
 using System;
-using System.Globalization;
+using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using System.Threading;
@@ -35,17 +34,21 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Statistics
             return await _documentDatabase.UpdateAsync(statisticsGroup, cancellationToken).ConfigureAwait(false);
         }
         /// <summary>
-        /// Stores one old statistics row as a new group named by the row id, since groups are keyed
-        /// by name. Its one group statistic is keyed by the row's group; the row's timeline, day,
-        /// group list and duration have no place in the new group.
+        /// Adds a group statistic of one group of a schema to the statistics group of that name: a
+        /// group not yet stored (null) is created, a stored one is updated, and a statistic it
+        /// already holds adds nothing.
         /// </summary>
-        public Task<StatisticsGroupDto> AddStatisticsGroup(SourceDbStatisticsGroup sourceGroup, CancellationToken cancellationToken)
+        public Task<StatisticsGroupDto> AddStatisticsGroup(StatisticsGroupDto statisticsGroup, string name, int displayOrder, string schemaName,
+            string groupName, CancellationToken cancellationToken)
         {
-            var groupKey = sourceGroup.GroupId.ToString(CultureInfo.InvariantCulture);
-            var statistics = StatisticsDto.CreateGroupStatisticsDto(key: groupKey, name: groupKey, color: 0, schemaName: null, statisticsType: null,
-                groupKeys: new[] { new StatisticsGroupKeyDto(groupKey, 0) }, folderKeys: new string[0], @operator: null, isVisible: true);
-            return SaveAsync(new StatisticsGroupDto(name: sourceGroup.Id.ToString(CultureInfo.InvariantCulture), statisticsGroupType: 0,
-                displayOrder: sourceGroup.Id, chartType: null, groupBy: null, statistics: new[] { statistics }), cancellationToken);
+            if (statisticsGroup != null && statisticsGroup.Statistics.Any(s => s.SchemaName == schemaName && s.Key == groupName))
+                return Task.FromResult(statisticsGroup);
+            var statistics = new[] { StatisticsDto.CreateGroupStatisticsDto(key: groupName, name: groupName, color: 0, schemaName: schemaName, statisticsType: null,
+                groupKeys: new[] { new StatisticsGroupKeyDto(groupName, 0) }, folderKeys: new string[0], @operator: null, isVisible: true) };
+            return SaveAsync(statisticsGroup == null
+                ? new StatisticsGroupDto(name: name, statisticsGroupType: 0, displayOrder: displayOrder, chartType: null, groupBy: null, statistics: statistics)
+                : statisticsGroup.Update(statisticsGroup.Name, statisticsGroup.StatisticsGroupType, statisticsGroup.DisplayOrder, statisticsGroup.ChartType,
+                    statisticsGroup.GroupBy, statisticsGroup.Statistics.Concat(statistics).ToArray()), cancellationToken);
         }
     }
 }
