@@ -21,6 +21,8 @@ partial class Program
 
         @int = RunAsync(args, programState.TokenSource.Token).Result;
 
+        // Ends at once: under Mono the runtime's shutdown can wait on an idle thread-pool worker.
+        Environment.Exit(@int);
         return @int;
     }
 
