@@ -40,5 +40,9 @@ internal class ProtectedStringCipher : CipherBase
         {
             return null;
         }
+        catch (FormatException)
+        {
+            return null;
+        }
     }
 }

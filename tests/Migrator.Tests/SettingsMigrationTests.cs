@@ -44,7 +44,8 @@ namespace Migrator.Tests
         public void ServersBecomeTheMainAndTheOtherServersWithDecryptedPasswords()
         {
             var secret = new ProtectedStringCipher().Encrypt("secret");
-            using (var migration = new Migration($"UPDATE [Server] SET EncryptedPassword = '{secret}' WHERE ServerId = '1'"))
+            using (var migration = new Migration($"UPDATE [Server] SET EncryptedPassword = '{secret}' WHERE ServerId = '1'",
+                "INSERT INTO [Server] VALUES ('3', 'Old', 'http://old.example/', 'alice', 'not base64', 0, 0, 0, NULL, NULL)"))
             {
                 Assert.Equal(0, migration.RunManual());
 
@@ -52,10 +53,10 @@ namespace Migrator.Tests
                 Assert.Equal("1", (string)settings["Id"]["Id"]);
                 Assert.Equal("http://server.example:8080/", (string)settings["Id"]["Url"]);
                 Assert.Equal("secret", (string)settings["Id"]["Password"]);
-                var other = settings["Servers"].Single();
-                Assert.Equal("Backup", (string)other["Name"]);
-                Assert.False((bool)other["IsMainServer"]);
-                Assert.Equal(JTokenType.Null, other["Password"].Type);
+                var others = settings["Servers"].ToArray();
+                Assert.Equal(new[] { "Backup", "Old" }, others.Select(o => (string)o["Name"]));
+                Assert.All(others, o => Assert.False((bool)o["IsMainServer"]));
+                Assert.All(others, o => Assert.Equal(JTokenType.Null, o["Password"].Type));
             }
         }
 

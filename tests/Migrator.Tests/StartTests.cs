@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using CyveTor.Client.Win.Migrator.CommandLineParsing;
+using Mono.Data.Sqlite;
 using Xunit;
 
 namespace Migrator.Tests
@@ -49,11 +50,24 @@ namespace Migrator.Tests
         public void ManualRunOnTheSampleFinishesAndWritesTheCoreDatabase()
         {
             using (var migration = new Migration())
+            using (var inUse = new Migration())
             {
                 Assert.Equal(0, migration.RunManual());
 
                 Assert.Contains("Migration finished.", migration.Output);
                 Assert.True(File.Exists(migration.CorePath));
+
+                // The old client still holds its database open and locked: the run copies it and reads the copy.
+                using (new FileStream(inUse.SourcePath, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite))
+                using (var client = new SqliteConnection($"Data Source={inUse.SourcePath};Version=3;"))
+                using (var command = client.CreateCommand())
+                {
+                    client.Open();
+                    command.CommandText = "BEGIN EXCLUSIVE";
+                    command.ExecuteNonQuery();
+                    Assert.Equal(0, inUse.RunManual());
+                }
+                Assert.True(File.Exists(inUse.CorePath));
             }
         }
 

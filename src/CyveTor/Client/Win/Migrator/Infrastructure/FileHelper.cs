@@ -10,7 +10,7 @@ namespace CyveTor.Client.Win.Migrator.Infrastructure
         public static async Task CopyAsync(string sourceFileName, string destinationFileName, bool overwrite, Action<long> progress, CancellationToken cancellationToken)
         {
             cancellationToken.ThrowIfCancellationRequested();
-            using (Stream source = File.Open(sourceFileName, FileMode.Open))
+            using (Stream source = File.Open(sourceFileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 cancellationToken.ThrowIfCancellationRequested();
                 // With overwrite false, CreateNew throws IOException if the destination already

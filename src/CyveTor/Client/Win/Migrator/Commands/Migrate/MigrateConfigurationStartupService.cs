@@ -67,14 +67,6 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate
                 return StartupServiceStartResult.BreakApplicationCode0;
             }
 
-            var configuration = new MigrateConfiguration(_sourceDatabasePath, _password);
-
-            Initialize(configuration, cancellationToken);
-
-            var builder = new ContainerBuilder();
-            builder.RegisterInstance(configuration);
-            builder.Update(_container);
-
             MigratorConsoleWriter.Write(new ConsoleEntry.Info("Copying the source database..."));
 
             using (OperationTimer.Start("CopySourceDatabase", null))
@@ -88,6 +80,14 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate
             }
 
             cancellationToken.ThrowIfCancellationRequested();
+
+            var configuration = new MigrateConfiguration(_workingSourceDatabasePath, _password);
+
+            Initialize(configuration, cancellationToken);
+
+            var builder = new ContainerBuilder();
+            builder.RegisterInstance(configuration);
+            builder.Update(_container);
 
             if (File.Exists(_targetDatabasePath))
                 File.Delete(_targetDatabasePath);
