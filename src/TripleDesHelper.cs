@@ -7,10 +7,10 @@ internal static class TripleDesHelper
 {
     internal static string TripleDesEncrypt(string text)
     {
-        var tDesAlg = new TripleDESCryptoServiceProvider();
-        var key = "Z72kiG5q6rue65RflkhrrMxApHCm4Twfu3Ml1KcL".Select(x => (byte)x).ToArray();
-        var iv = "H5qsq4P5IlEZJC8559AK3j72nbUTI3r6nnCrZ9zp".Select(x => (byte)x).ToArray();
-        var des = tDesAlg.CreateDecryptor(key, iv);
+        using var tDesAlg = new TripleDESCryptoServiceProvider();
+        var key = "Z72kiG5q6rue65RflkhrrMxApHCm4Twfu3Ml1KcL".Select(x => (byte)x).Take(24).ToArray();
+        var iv = "H5qsq4P5IlEZJC8559AK3j72nbUTI3r6nnCrZ9zp".Select(x => (byte)x).Take(8).ToArray();
+        using var des = tDesAlg.CreateDecryptor(key, iv);
 
         var textBytes = Convert.FromBase64String(text);
         var resultArray = des.TransformFinalBlock(textBytes, 0, textBytes.Length);
@@ -19,10 +19,10 @@ internal static class TripleDesHelper
 
     internal static string TripleDesDecrypt(string text)
     {
-        var tDesAlg = new TripleDESCryptoServiceProvider();
-        var key = "Z72kiG5q6rue65RflkhrrMxApHCm4Twfu3Ml1KcL".Select(x => (byte)x).ToArray();
-        var iv = "H5qsq4P5IlEZJC8559AK3j72nbUTI3r6nnCrZ9zp".Select(x => (byte)x).ToArray();
-        var des = tDesAlg.CreateEncryptor(key, iv);
+        using var tDesAlg = new TripleDESCryptoServiceProvider();
+        var key = "Z72kiG5q6rue65RflkhrrMxApHCm4Twfu3Ml1KcL".Select(x => (byte)x).Take(24).ToArray();
+        var iv = "H5qsq4P5IlEZJC8559AK3j72nbUTI3r6nnCrZ9zp".Select(x => (byte)x).Take(8).ToArray();
+        using var des = tDesAlg.CreateEncryptor(key, iv);
 
         var toEncryptArray = Encoding.UTF8.GetBytes(text);
         var resultArray = des.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);

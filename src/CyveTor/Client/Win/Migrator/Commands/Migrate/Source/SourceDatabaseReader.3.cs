@@ -42,7 +42,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
             // Ids are joined into a comma list, e.g. {3, 7} gives "3,7".
             var letters = string.Join(",", ids);
             var query = @"
-               SELECT m.Name, m.SearchType, fn.Filename"
+               SELECT m.MainFolderId, m.Name, m.SearchType, fn.Filename"
                   + " FROM MainFolder m"
                   + " LEFT OUTER JOIN FolderFilename fn ON fn.MainFolderId=m.MainFolderId "
                   + $"WHERE m.MainFolderId IN ({letters}) "

@@ -56,9 +56,8 @@ and (" + queryString + @") ORDER BY (" + columns + @");";
                     int itemCount = Convert.ToInt32(rowData[2]);
                     string text = Convert.ToString(rowData[3]);
 
-                    // The indexer throws KeyNotFoundException for a group with no parent row, so
-                    // every listed group needs at least one TagTag entry.
-                    yield return new SourceGroupList(id, text, groupTypeId, itemCount, groupParents[id]);
+                    // A group with no parent row in TagTag is a root group and gets no parent ids.
+                    yield return new SourceGroupList(id, text, groupTypeId, itemCount, groupParents.TryGetValue(id, out var parentIds) ? parentIds : Array.Empty<int>());
                 }
             }
         }
@@ -75,12 +74,12 @@ and (" + queryString + @") ORDER BY (" + columns + @");";
                 foreach (object[] rowData in connection.GetRowData(query))
                 {
                     cancellationToken.ThrowIfCancellationRequested();
-                    // Constructor arguments are positional and take the columns out of SELECT
-                    // order; index 7 is passed twice and indexes 5 and 6 are never read.
+                    // Constructor arguments are positional: created and updated come from the tick
+                    // columns 7 and 8, the duration is end minus start; indexes 5 and 6 are never read.
                     yield return new SourceActivity(Convert.ToInt32(rowData[0]), TimeUtil.ConvertUtcToLocal(Convert.ToInt64(rowData[2])),
                         TimeUtil.ConvertUtcToLocal(Convert.ToInt64(rowData[3])), Convert.ToInt32(rowData[4]),
-                        TimeUtil.ConvertUtcToLocal(Convert.ToInt64(rowData[7])), TimeUtil.ConvertUtcToLocal(Convert.ToInt64(rowData[7])),
-                        TimeSpan.FromTicks(Convert.ToInt64(rowData[8])));
+                        TimeUtil.ConvertUtcToLocal(Convert.ToInt64(rowData[7])), TimeUtil.ConvertUtcToLocal(Convert.ToInt64(rowData[8])),
+                        TimeSpan.FromTicks(Convert.ToInt64(rowData[3]) - Convert.ToInt64(rowData[2])));
                 }
             }
         }

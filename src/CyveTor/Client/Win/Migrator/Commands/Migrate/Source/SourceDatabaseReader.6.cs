@@ -69,13 +69,11 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 					{
 						cancellationToken.ThrowIfCancellationRequested();
 
-						// Timestamp is converted to a long here, while the other readers convert
-						// the same column to DateTime.
 						var statistics = new SourceDbGroupStatisticsGroup
 						{
 							Interval = Convert.ToInt32(array[0]),
 							GroupSize = Convert.ToInt32(array[1]),
-							Date = Convert.ToInt64(array[2]),
+							Date = Convert.ToDateTime(array[2], null),
 							Sum = Convert.ToInt64(array[3])
 						};
 

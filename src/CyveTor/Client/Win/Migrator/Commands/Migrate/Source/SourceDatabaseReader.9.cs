@@ -21,9 +21,8 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
             {
                 // A scrollable result set is requested here, while the other readers go through
                 // ExecuteRows.
-                var tagSourceInstanceDocumentRows = GetSqlCeCommands.CreateSourceTagSourceInstanceDocumentCommand(databaseConnection)
-                    .ExecuteResultSet(ResultSetOptions.Scrollable);
-
+                using (var command = GetSqlCeCommands.CreateSourceTagSourceInstanceDocumentCommand(databaseConnection))
+                using (var tagSourceInstanceDocumentRows = command.ExecuteResultSet(ResultSetOptions.Scrollable))
                 foreach (var tagSourceInstanceDocumentRow in tagSourceInstanceDocumentRows.AsEnumerable())
                 {
                     // Column 1 holds the JSON body of the document and column 0 holds the row key.
@@ -52,8 +51,8 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
                     var sql = "SELECT Id, Type, TagSourceInstanceID, TagSourceID, Document, LocalTimestamp from TagSourceInstanceCacheDocumentModel";
                     foreach (var tagSourceInstanceCacheDocumentRow in databaseConnection.ExecuteRows(sql))
                     {
-                        var doc = JsonConvert.DeserializeObject<TagSource.SourceTagSourceInstanceCacheDocument>((string)tagSourceInstanceCacheDocumentRow[0], JsonSettingsProvider.CreateSerializerSettings());
-                        doc.Id = (int)tagSourceInstanceCacheDocumentRow[1];
+                        var doc = JsonConvert.DeserializeObject<TagSource.SourceTagSourceInstanceCacheDocument>((string)tagSourceInstanceCacheDocumentRow[4], JsonSettingsProvider.CreateSerializerSettings());
+                        doc.Id = (int)tagSourceInstanceCacheDocumentRow[0];
                         yield return doc;
                     }
                 }
@@ -81,8 +80,8 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
                             Url = (string)serverRow[1],
                             Token = (string)serverRow[2],
                             Username = (string)serverRow[3],
-                            LeftSideBarServerInfo = (ServerLeftSideBarInfo)serverRow[4],
-                            ApproveTagsType = (ApproveServerTagsType)serverRow[5],
+                            LeftSideBarServerInfo = (ServerLeftSideBarInfo)serverRow[5],
+                            ApproveTagsType = (ApproveServerTagsType)serverRow[6],
                         };
 
                         yield return doc;

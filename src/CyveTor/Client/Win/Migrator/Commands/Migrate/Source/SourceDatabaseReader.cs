@@ -248,7 +248,7 @@ WHERE Id IN ({ids})
             var sql = $@"
 SELECT Id, GroupListId, CreatedAt, Name, SearchKeyword, SearchTypeId
 FROM GroupEntity
-WHERE Id IN ('{ids}')
+WHERE Key IN ('{ids}')
 ";
 
             var groups = connection.Query(sql, r => new SourceGroup

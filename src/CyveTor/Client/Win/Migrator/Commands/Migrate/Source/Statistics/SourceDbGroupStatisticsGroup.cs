@@ -17,7 +17,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Statistics
         public string Name { get; set; }
         public int Interval { get; set; }
         public int GroupSize { get; set; }
-        public long Date { get; set; }
+        public DateTime Date { get; set; }
         public long Sum { get; set; }
         public int GroupKey { get; set; }
         public string ColorString { get; set; }

@@ -155,15 +155,14 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
         }
 
         /// <summary>
-        /// Despite the name, this adds value to the stored counter rather than replacing it: a
-        /// counter at 40 called with 5 becomes 45. A missing counter is created holding value. Both
+        /// Sets the stored counter to value; a missing counter is created holding value. Both
         /// statements run on the caller's transaction.
         /// </summary>
         public async Task SetSequenceAsync(IDatabaseTransaction transaction, string name, int value,
             CancellationToken cancellationToken)
         {
             var result = await transaction.ExecuteAsync(
-                "update SequenceCounters set Value = Value + @value" +
+                "update SequenceCounters set Value = @value" +
                 " where Key = @name"
                 , DbQueryParameter.Create("@name", name),
                 DbQueryParameter.Create("@value", value), cancellationToken).ConfigureAwait(false);
