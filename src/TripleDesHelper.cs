@@ -5,7 +5,7 @@ using System.Text;
 
 internal static class TripleDesHelper
 {
-    internal static string TripleDesEncrypt(string text)
+    internal static string TripleDesDecrypt(string text)
     {
         using var tDesAlg = new TripleDESCryptoServiceProvider();
         var key = "Z72kiG5q6rue65RflkhrrMxApHCm4Twfu3Ml1KcL".Select(x => (byte)x).Take(24).ToArray();
@@ -17,7 +17,7 @@ internal static class TripleDesHelper
         return Encoding.UTF8.GetString(resultArray);
     }
 
-    internal static string TripleDesDecrypt(string text)
+    internal static string TripleDesEncrypt(string text)
     {
         using var tDesAlg = new TripleDESCryptoServiceProvider();
         var key = "Z72kiG5q6rue65RflkhrrMxApHCm4Twfu3Ml1KcL".Select(x => (byte)x).Take(24).ToArray();
