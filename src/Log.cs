@@ -8,7 +8,7 @@ using Oblatix.ManicTime.Shared;
 /// </summary>
 internal static class Log
 {
-    private static readonly object @lock = new object();
+    private static readonly object writeLock = new object();
     private static string logFile;
 
     public static void Configure(string logsDirectory)
@@ -37,7 +37,7 @@ internal static class Log
     private static void Write(string level, string message)
     {
         var line = $"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} {level} {message}";
-        lock (@lock)
+        lock (writeLock)
         {
             if (logFile == null)
                 Trace.WriteLine(line);

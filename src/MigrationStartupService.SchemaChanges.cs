@@ -96,7 +96,7 @@ internal partial class MigrationStartupService : IStartupService
         using (ApplicationLog.BeginOperation("Migrate Base CHANGE LOGS", null))
         {
             // This is an ordinal, case-sensitive comparison against the schema's name.
-            if (string.Equals(schemaName, ChangeLogSchemas.Document.Name.ToString()))
+            if (string.Equals(schemaName, ChangeLogSchemas.Document.Name))
             {
                 string[] folderKeys = new[]
                 {
@@ -141,7 +141,7 @@ internal partial class MigrationStartupService : IStartupService
                 return changes.ToArray();
             }
 
-            if (string.Equals(schemaName, ChangeLogSchemas.ComputerUsage.Name.ToString()))
+            if (string.Equals(schemaName, ChangeLogSchemas.ComputerUsage.Name))
             {
                 string[] groupKeys = new[]
                 {

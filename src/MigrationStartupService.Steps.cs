@@ -32,7 +32,7 @@ internal partial class MigrationStartupService : IStartupService
 
     private async Task MigrateTimesheet(MigrationInfo timesheetItem, CancellationToken cancellationToken)
     {
-        using (var profiler = ScopeFactory.Create("Timesheets Migration Time", null))
+        using (ScopeFactory.Create("Timesheets Migration Time", null))
         {
             MigratorConsoleWriter.Write(new ConsoleEntry.Info("Migrating Timesheets"));
 
@@ -49,7 +49,7 @@ internal partial class MigrationStartupService : IStartupService
 
     private async Task MigrateLastActiveTag(CancellationToken cancellationToken)
     {
-        using (var profiler = ScopeFactory.Create("LastActiveTag Migration Time", null))
+        using (ScopeFactory.Create("LastActiveTag Migration Time", null))
         {
             MigratorConsoleWriter.Write(new ConsoleEntry.Info("Migrating LastActiveTag"));
 
@@ -90,7 +90,7 @@ internal partial class MigrationStartupService : IStartupService
     {
         // The profiler scope is disposed when the block ends, even on an exception, so the timing
         // covers the read and all the writes.
-        using (var profiler = ScopeFactory.Create(StringResolver.LookupString(7170), null))
+        using (ScopeFactory.Create(StringResolver.LookupString(7170), null))
         {
             MigratorConsoleWriter.Write(new ConsoleEntry.Info(StringResolver.LookupString(7281)));
 

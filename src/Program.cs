@@ -9,7 +9,7 @@ partial class Program
 
     private static int Main(string[] args)
     {
-        var @int = 0;
+        var exitCode = 0;
         var programState = new CancelHandler();
 
         programState.TokenSource = new CancellationTokenSource();
@@ -19,11 +19,11 @@ partial class Program
         // Setup Ctrl+C to break the program
         Console.CancelKeyPress += programState.OnCancelKeyPress;
 
-        @int = RunAsync(args, programState.TokenSource.Token).Result;
+        exitCode = RunAsync(args, programState.TokenSource.Token).Result;
 
         // Ends at once: under Mono the runtime's shutdown can wait on an idle thread-pool worker.
-        Environment.Exit(@int);
-        return @int;
+        Environment.Exit(exitCode);
+        return exitCode;
     }
 
     private static Assembly HandleAssemblyResolve(object sender, ResolveEventArgs args)
@@ -32,8 +32,7 @@ partial class Program
         {
             if (args.Name.Contains("ManicTime.Client.Win.Migrator"))
             {
-                var thisAssembly = Assembly.GetExecutingAssembly();
-                return thisAssembly;
+                return Assembly.GetExecutingAssembly();
             }
 
             return null;

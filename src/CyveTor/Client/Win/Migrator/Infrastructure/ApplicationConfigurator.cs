@@ -72,8 +72,7 @@ namespace CyveTor.Client.Win.Migrator.Infrastructure
 			{
 				// The lambda captures the local variable, which is assigned only after Build, so
 				// resolving IContainer returns the built container.
-				var registration = builder.Register(_ => container);
-				registration.As<IContainer>();
+				builder.Register(_ => container).As<IContainer>();
 			}
 
 			// Register instances

@@ -4,11 +4,11 @@ namespace CyveTor.Client.Win.Migrator.Infrastructure.ConsoleWriting
 {
     public static class MigratorConsoleWriter
     {
-        private static readonly object @lock = new object();
+        private static readonly object writeLock = new object();
 
         public static void Write(ConsoleEntry entry)
         {
-            lock (@lock)
+            lock (writeLock)
             {
                 ConsoleWriter.WriteLine(entry.ToText(Options.Console), entry.Color);
             }

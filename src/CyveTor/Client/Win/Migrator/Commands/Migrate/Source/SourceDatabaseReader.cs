@@ -122,7 +122,7 @@ WHERE SourceType = '{SourceServerTagSourceSettings.SourceTypeName}'
                 CreatedAt = r.GetDateTime(1),
                 FolderTypeId = r.GetInt32(2),
                 Key = r.GetString(3),
-                ParentKey = r.IsDBNull(4) ? (string)null : r.GetString(4),
+                ParentKey = r.IsDBNull(4) ? null : r.GetString(4),
                 Name = r.GetString(5),
                 InternalIsDeleted = r.GetBoolean(6),
             });
@@ -157,7 +157,7 @@ WHERE Id IN ({ids})
                 CreatedAt = r.GetDateTime(1),
                 FolderTypeId = r.GetInt32(2),
                 Key = r.GetString(3),
-                ParentKey = r.IsDBNull(4) ? (string)null : r.GetString(4),
+                ParentKey = r.IsDBNull(4) ? null : r.GetString(4),
                 Name = r.GetString(5),
                 InternalIsDeleted = r.GetBoolean(6),
             });
@@ -191,7 +191,7 @@ WHERE Key IN ('{ids}')
                 CreatedAt = r.GetDateTime(1),
                 FolderTypeId = r.GetInt32(2),
                 Key = r.GetString(3),
-                ParentKey = r.IsDBNull(4) ? (string)null : r.GetString(4),
+                ParentKey = r.IsDBNull(4) ? null : r.GetString(4),
                 Name = r.GetString(5),
                 InternalIsDeleted = r.GetBoolean(6),
             });
@@ -626,8 +626,7 @@ FROM TagShortcutEntity
                 return null;
             }
 
-            var value = JsonConvert.DeserializeObject<SourceLastActiveTagController>(valueJson, JsonSettingsProvider.GetSettings());
-            return value;
+            return JsonConvert.DeserializeObject<SourceLastActiveTagController>(valueJson, JsonSettingsProvider.GetSettings());
         }
 
         public SourceLastStopwatchTag GetLastStopwatchTag(CancellationToken cancellationToken)
@@ -647,8 +646,7 @@ FROM TagShortcutEntity
                 return null;
             }
 
-            var value = JsonConvert.DeserializeObject<SourceLastStopwatchTag>(valueJson, JsonSettingsProvider.GetSettings());
-            return value;
+            return JsonConvert.DeserializeObject<SourceLastStopwatchTag>(valueJson, JsonSettingsProvider.GetSettings());
         }
 
         public SourceLastTimerDurations GetLastTimerDurations(CancellationToken cancellationToken)
@@ -668,8 +666,7 @@ FROM TagShortcutEntity
                 return null;
             }
 
-            var value = JsonConvert.DeserializeObject<SourceLastTimerDurations>(valueJson, JsonSettingsProvider.GetSettings());
-            return value;
+            return JsonConvert.DeserializeObject<SourceLastTimerDurations>(valueJson, JsonSettingsProvider.GetSettings());
         }
     }
 }

@@ -52,8 +52,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
 
                 // SingleOrDefault yields null when no document has the key and throws when more
                 // than one does.
-                var changeLogDto = changeLogsDto.SingleOrDefault();
-                return ChangeLogDtoEx.ToChangeLog(changeLogDto);
+                return ChangeLogDtoEx.ToChangeLog(changeLogsDto.SingleOrDefault());
             }
         }
 
@@ -62,8 +61,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
         {
             using (Log.Info("Updating change log"))
             {
-                var changeLogDto = changeLog.ToChangeLogDto();
-                var result = await sqlDocumentDatabase.UpdateAsync(transaction, changeLogDto, cancellationToken)
+                var result = await sqlDocumentDatabase.UpdateAsync(transaction, changeLog.ToChangeLogDto(), cancellationToken)
                     .ConfigureAwait(false);
                 return ChangeLogDtoEx.ToChangeLog(result);
             }
@@ -85,9 +83,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
         {
             using (Log.Info("Creating environment"))
             {
-                var documentDto = new StringPair { Key = environmentId };
-
-                return sqlDocumentDatabase.CreateAsync(transaction, documentDto, cancellationToken);
+                return sqlDocumentDatabase.CreateAsync(transaction, new StringPair { Key = environmentId }, cancellationToken);
             }
         }
 
@@ -129,8 +125,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
         {
             using (Log.Info("Inserting content"))
             {
-                var contentTable = timelineDatabaseProvider.GetContentTable(changeLogKey);
-                return transaction.InsertAsync(contentTable, new[]
+                return transaction.InsertAsync(timelineDatabaseProvider.GetContentTable(changeLogKey), new[]
                 {
                     new DbRow(contentId, content)
                 }, cancellationToken);

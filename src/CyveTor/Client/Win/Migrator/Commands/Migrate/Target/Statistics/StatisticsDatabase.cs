@@ -21,7 +21,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Statistics
                 .MapTo(keyFunction: s => s.Name, toKey: s => Convert.ToBase64String(Encoding.UTF8.GetBytes(s)))
                 .DateSource(function: s => s.UpdatedUtcTime)
                 .LastUpdatedSource(function: s => s.Timestamp)
-                .ApplyMetadata((s, metadata) => s.SetMetadata(Convert.ToInt32(metadata.Id), metadata.Timestamp, metadata.UpdatedUtcTime)));
+                .ApplyMetadata((s, metadata) => s.SetMetadata(metadata.Id, metadata.Timestamp, metadata.UpdatedUtcTime)));
         }
         /// <summary>
         /// A null Timestamp marks a group never stored, so it is created; any timestamp sends it to

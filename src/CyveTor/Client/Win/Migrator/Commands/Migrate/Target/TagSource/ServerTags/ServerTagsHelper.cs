@@ -19,9 +19,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource.ServerTa
 
             // Settings are reset to a new object built from an empty string, so no old server
             // settings carry over.
-            ServerTagSourceSettings  settings = new ServerTagSourceSettings(string.Empty);
-
-            document.UpdateSettings(settings.ToDynamicObject());
+            document.UpdateSettings(new ServerTagSourceSettings(string.Empty).ToDynamicObject());
 
             return document;
         }
