@@ -8,11 +8,11 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate
         /// <summary>
         /// The server tags provider.
         /// </summary>
-        public const string KeyboardKey = "ServerTags";
+        public const string ServerTagsKey = "ServerTags";
 
         /// <summary>
         /// The invoicing plugin's provider.
         /// </summary>
-        public const string TagSourceKey = "FreshBooks";
+        public const string FreshBooksKey = "FreshBooks";
     }
 }

@@ -47,14 +47,14 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource
             foreach (var item in documents)
             {
                 SourceTagSourceInstanceDocument selectedItem;
-                // Keyboard instances are kept only if the user provider matches the migration;
-                // tag-source instances only if the user matches; every other provider passes
-                // through unchanged.
-                if (item.ServiceProviderId == MigrateConstants.KeyboardKey)
+                // Server tags instances are kept only if their API version matches the migration's;
+                // invoicing plugin instances get their stored sync records; every other provider
+                // passes through unchanged.
+                if (item.ServiceProviderId == MigrateConstants.ServerTagsKey)
                 {
                     selectedItem = ServerTags.ServerTagsHelper.MigrateDocument(item, migrationInfo);
                 }
-                else if (item.ServiceProviderId == MigrateConstants.TagSourceKey)
+                else if (item.ServiceProviderId == MigrateConstants.FreshBooksKey)
                 {
                     selectedItem = FreshBooks.FreshBooksHelper.MigrateDocument(item, sourceDatabaseReader, cancellationToken);
                 }
