@@ -19,7 +19,7 @@ internal partial class MigrationStartupService : IStartupService
 	/// change log with the entity keys touched. Returns null when the source has no items, so
 	/// callers must handle a null tuple.
 	/// </summary>
-	private async Task<global::System.Tuple<ChangeLog, EntityKeyItem[]>> CopySourceTimelineInternal( global::Shared.Storage.Timelines.Timeline destinationTimeline, IDatabaseTransaction databaseTransaction, CancellationToken cancellationToken, int sourceItemCount, int totalSourceItemCount, SourceTimeline sourceTimeline, Dictionary<int, int> oldToNewIdsMap )
+	private async Task<global::System.Tuple<ChangeLog, EntityKeyItem[]>> CopySourceTimelineInternal( global::Shared.Storage.Timelines.Timeline destinationTimeline, IDatabaseTransaction databaseTransaction, CancellationToken cancellationToken, int sourceItemCount, int totalSourceItemCount, SourceTimeline sourceTimeline, Dictionary<int, int> activityIdMap )
 	{
 		MigrationContext context = new MigrationContext();
 		context.Timeline = destinationTimeline;
@@ -38,83 +38,82 @@ internal partial class MigrationStartupService : IStartupService
 			// Progress weight is this timeline's share of the total scale; integer math truncates,
 			// e.g. scale 1000, 30 of 120 items gives 250. Throws if totalSourceItemCount is zero.
 			run.Progress = this.progressReport.GetReporter( sourceItemCount, StateCodes.GetScale( 3 ) * sourceItemCount / totalSourceItemCount );
-			SqlChangeLog changeLog = await this.targetCoreDatabase.GetChangeLogAsync( databaseTransaction, TimelineIdResolver.GetId( destinationTimeline ), cancellationToken ).ConfigureAwait( false );
-			run.ChangeLog = changeLog;
-			Dictionary<int, int> activityIdMap = new Dictionary<int, int>();
-			Dictionary<int, int> changeIdMap = new Dictionary<int, int>();
-			Dictionary<int, int> parentIdMap = new Dictionary<int, int>();
-			Dictionary<int, string> nameMap = new Dictionary<int, string>();
+			run.ChangeLog = await this.targetCoreDatabase.GetChangeLogAsync( databaseTransaction, TimelineIdResolver.GetId( destinationTimeline ), cancellationToken ).ConfigureAwait( false );
+			Dictionary<int, int> folderIdMap = new Dictionary<int, int>();
+			Dictionary<int, int> groupIdMap = new Dictionary<int, int>();
+			Dictionary<int, int> groupListIdMap = new Dictionary<int, int>();
+			Dictionary<int, string> namesById = new Dictionary<int, string>();
 			run.PendingChanges = PendingCounter.Create();
-			Dictionary<string, int> keyIdMap = NameIndexBuilder.Create( ComparerProvider.GetComparer() );
-			Dictionary<string, int> nameIdMap = new Dictionary<string, int>();
+			Dictionary<string, int> groupIdsByKey = NameIndexBuilder.Create( ComparerProvider.GetComparer() );
+			Dictionary<string, int> groupListIdsByKey = new Dictionary<string, int>();
 			run.ChangeCount = 0;
 			run.ProcessedCount = 0;
 			run.EntityKeys = EntityCatalog.Create();
 			Action<Change> changeCallback = run.HandleChange;
 			// Changes already in the log are loaded first so the id and name maps are filled
 			// before new records are built from them.
-			Change[] array = ChangeLogLoader.Load( this, SourceResolver.GetMachineId( sourceTimeline ), TimelineKeys.GetKey( destinationTimeline ), activityIdMap, changeIdMap, nameMap, keyIdMap, cancellationToken );
+			Change[] baseChanges = ChangeLogLoader.Load( this, SourceResolver.GetMachineId( sourceTimeline ), TimelineKeys.GetKey( destinationTimeline ), folderIdMap, groupIdMap, namesById, groupIdsByKey, cancellationToken );
 
-			Change change = array.FirstOrDefault();
-			RandomSequence minRandnum;
+			Change change = baseChanges.FirstOrDefault();
+			RandomSequence firstSequence;
 			if ( change == null )
 			{
-				minRandnum = null;
+				firstSequence = null;
 			}
 			else
 			{
-				minRandnum = SequenceFactory.FromChange( change );
+				firstSequence = SequenceFactory.FromChange( change );
 			}
-			change = array.LastOrDefault();
-			RandomSequence maxRandnum;
+			change = baseChanges.LastOrDefault();
+			RandomSequence lastSequence;
 			if ( change == null )
 			{
-				maxRandnum = null;
+				lastSequence = null;
 			}
 			else
 			{
-				maxRandnum = SequenceFactory.FromChange( change );
+				lastSequence = SequenceFactory.FromChange( change );
 			}
-			int currentRandnum;
+			int maxSortKey;
 			// Max throws on an empty sequence, so the empty case starts the counter at zero.
-			if ( array.Any() )
+			if ( baseChanges.Any() )
 			{
-				currentRandnum = array.Max( ChangeLogSelectors.Instance.ChangeKeyA );
+				maxSortKey = baseChanges.Max( ChangeLogSelectors.Instance.ChangeSortKey );
 			}
 			else
 			{
-				currentRandnum = 0;
+				maxSortKey = 0;
 			}
-			EnumerableHelper.Each<Change>( array, changeCallback );
+			EnumerableHelper.Each<Change>( baseChanges, changeCallback );
 
 			// Collected changes continue from the loaded range, so they take the current max
 			// sequence and counter as their starting point.
-			Change[] array2 = ChangeCollector.Collect( this, SourceResolver.GetMachineId( sourceTimeline ), SourceActivityReader.GetId( sourceTimeline ), activityIdMap, maxRandnum, currentRandnum, cancellationToken );
-			if ( minRandnum == null )
+			Change[] folderChanges = ChangeCollector.Collect( this, SourceResolver.GetMachineId( sourceTimeline ), SourceActivityReader.GetId( sourceTimeline ), folderIdMap, lastSequence, maxSortKey, cancellationToken );
+			if ( firstSequence == null )
 			{
-				Change change2 = array2.FirstOrDefault();
-				if ( change2 != null )
+				Change firstFolderChange = folderChanges.FirstOrDefault();
+				if ( firstFolderChange != null )
 				{
-					minRandnum = SequenceFactory.FromChange( change2 );
+					firstSequence = SequenceFactory.FromChange( firstFolderChange );
 				}
 			}
-			Change lastChange2 = array2.LastOrDefault();
-			RandomSequence randomSequence3;
-			if ( lastChange2 == null )
+			Change lastFolderChange = folderChanges.LastOrDefault();
+			RandomSequence lastFolderSequence;
+			if ( lastFolderChange == null )
 			{
-				randomSequence3 = null;
+				lastFolderSequence = null;
 			}
 			else
 			{
-				randomSequence3 = SequenceFactory.FromChange( lastChange2 );
+				lastFolderSequence = SequenceFactory.FromChange( lastFolderChange );
 			}
 			// A later range end replaces the earlier one only when this step produced changes.
-			maxRandnum = randomSequence3 ?? maxRandnum;
-			if ( array2.Any() )
+			lastSequence = lastFolderSequence ?? lastSequence;
+			if ( folderChanges.Any() )
 			{
-				currentRandnum = array2.Max( ChangeLogSelectors.Instance.ChangeKeyB );
+				maxSortKey = folderChanges.Max( ChangeLogSelectors.Instance.ChangeSortKey );
 			}
-			EnumerableHelper.Each<Change>( array2, changeCallback );
+			EnumerableHelper.Each<Change>( folderChanges, changeCallback );
 
 			IDisposable logBatch = ScopeFactory.Create( StringResolver.LookupString( 7367 ), null );
 			Task pendingTask = null;
@@ -130,15 +129,15 @@ internal partial class MigrationStartupService : IStartupService
 					logBatch = null;
 					using ( ScopeFactory.Create( StringResolver.LookupString( 7221 ), null ) )
 					{
-						Change[] converChangeRecords = ChangeMerger.Merge( this, SourceResolver.GetMachineId( sourceTimeline ), TimelineKeys.GetKey( destinationTimeline ), bulk, activityIdMap, changeIdMap, parentIdMap, nameMap, keyIdMap, nameIdMap, oldToNewIdsMap, maxRandnum, currentRandnum, cancellationToken );
+						Change[] mergedChanges = ChangeMerger.Merge( this, SourceResolver.GetMachineId( sourceTimeline ), TimelineKeys.GetKey( destinationTimeline ), bulk, folderIdMap, groupIdMap, groupListIdMap, namesById, groupIdsByKey, groupListIdsByKey, activityIdMap, lastSequence, maxSortKey, cancellationToken );
 						// A batch whose activities were all skipped yields no changes and keeps the range.
-						if ( converChangeRecords.Any() )
+						if ( mergedChanges.Any() )
 						{
-							minRandnum = minRandnum ?? SequenceBuilder.FromChange( converChangeRecords.First() );
-							maxRandnum = SequenceBuilder.FromChange( converChangeRecords.Last() );
-							currentRandnum = converChangeRecords.Max( ChangeLogSelectors.Instance.ChangeKeyC );
+							firstSequence = firstSequence ?? SequenceBuilder.FromChange( mergedChanges.First() );
+							lastSequence = SequenceBuilder.FromChange( mergedChanges.Last() );
+							maxSortKey = mergedChanges.Max( ChangeLogSelectors.Instance.ChangeSortKey );
 						}
-						EnumerableHelper.Each<Change>( converChangeRecords, changeCallback );
+						EnumerableHelper.Each<Change>( mergedChanges, changeCallback );
 					}
 					using ( ScopeFactory.Create( StringResolver.LookupString( 7227 ), null ) )
 					{
@@ -181,11 +180,10 @@ internal partial class MigrationStartupService : IStartupService
 			run.Progress( sourceItemCount );
 
 			// The change log range is only saved when at least one change was seen in any phase.
-			if ( minRandnum != null )
+			if ( firstSequence != null )
 			{
-				SqlChangeLog sqlChangeLog = SqlChangeLogWriter.Create( MaxSequenceCalculator.Apply( ChangeLogJoiner.Join( ChangeLogExtractor.GetChangeLog( run.ChangeLog ), minRandnum, maxRandnum, null ), currentRandnum ), ChangeLogKeys.GetKey( run.ChangeLog ) );
-				SqlChangeLog changeLogTmp = await this.targetCoreDatabase.UpdateChangeLogAsync( databaseTransaction, sqlChangeLog, cancellationToken ).ConfigureAwait( false );
-				run.ChangeLog = changeLogTmp;
+				SqlChangeLog sqlChangeLog = SqlChangeLogWriter.Create( MaxSequenceCalculator.Apply( ChangeLogJoiner.Join( ChangeLogExtractor.GetChangeLog( run.ChangeLog ), firstSequence, lastSequence, null ), maxSortKey ), ChangeLogKeys.GetKey( run.ChangeLog ) );
+				run.ChangeLog = await this.targetCoreDatabase.UpdateChangeLogAsync( databaseTransaction, sqlChangeLog, cancellationToken ).ConfigureAwait( false );
 			}
 
 			// The follow-up query runs only when the count reports changes.

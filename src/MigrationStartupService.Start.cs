@@ -23,7 +23,7 @@ internal partial class MigrationStartupService : IStartupService
         // order.
         return timelines
             .OrderBy(ChangeLogSelectors.TimelineSortKey ??= ChangeLogSelectors.Instance.TimelineOrderKey)
-            .ThenBy(ChangeLogSelectors.TimelineThenKey ??= ChangeLogSelectors.Instance.TimelineKeyB);
+            .ThenBy(ChangeLogSelectors.TimelineThenKey ??= ChangeLogSelectors.Instance.TimelineIdKey);
     }
 
     /// <summary>
@@ -36,10 +36,10 @@ internal partial class MigrationStartupService : IStartupService
 
     public async Task<StartupServiceStartResult> StartAsync(CancellationToken cancellationToken)
     {
-        // Read before RunAsync writes any settings, and shared by all later steps.
+        // Read before MigrateDatabaseSettingsAsync writes any settings, and shared by all later steps.
         MigrationInfo migrationInfo = MigrateConfiguration.GetMigration();
 
-        await RunAsync(cancellationToken).ConfigureAwait(false);
+        await MigrateDatabaseSettingsAsync(cancellationToken).ConfigureAwait(false);
 
         await MigrateTagsAsync(migrationInfo, cancellationToken).ConfigureAwait(false);
 
@@ -55,7 +55,7 @@ internal partial class MigrationStartupService : IStartupService
         return default(StartupServiceStartResult);
     }
 
-    private async Task RunAsync(CancellationToken cancellationToken)
+    private async Task MigrateDatabaseSettingsAsync(CancellationToken cancellationToken)
     {
         using (IDisposable scope = Logger.StartScope(StringResolver.LookupString(8182), null))
         {
@@ -145,17 +145,7 @@ internal partial class MigrationStartupService : IStartupService
             return item.Item3.Id;
         }
 
-        internal int ChangeKeyA(Change change)
-        {
-            return change.SortKey;
-        }
-
-        internal int ChangeKeyB(Change change)
-        {
-            return change.SortKey;
-        }
-
-        internal int ChangeKeyC(Change change)
+        internal int ChangeSortKey(Change change)
         {
             return change.SortKey;
         }
