@@ -33,7 +33,7 @@ partial class MigrationStartupService : IStartupService
 
 		if (groupListIds.Any())
 		{
-			EnumerableHelper.Each(this.sourceDatabaseReader.GetGroupListList(groupListIds, token), g => groupListDictionary.Add(g.Id, g));
+			EnumerableHelper.Each(this.sourceDatabaseReader.ReadGroupListsWithGroupIds(groupListIds, token), g => groupListDictionary.Add(g.Id, g));
 			var missingGroupListIds = groupListIds.Where(id => !groupListDictionary.ContainsKey(id)).ToArray();
 
 			if (missingGroupListIds.Any())
@@ -49,7 +49,7 @@ partial class MigrationStartupService : IStartupService
 
 		if (groupIds.Any())
 		{
-			EnumerableHelper.Each(this.sourceDatabaseReader.GetGroupList(groupIds, token), g => groupDictionary.Add(g.Id, g));
+			EnumerableHelper.Each(this.sourceDatabaseReader.ReadGroupsById(groupIds, token), g => groupDictionary.Add(g.Id, g));
 			var missingGroupIds = groupIds.Where(id => !groupDictionary.ContainsKey(id)).ToArray();
 
 			if (missingGroupIds.Any())
@@ -102,7 +102,7 @@ partial class MigrationStartupService : IStartupService
 
 			if (groupListId != null)
 			{
-				if (!this.MigrateGroupChanges(
+				if (!this.MigrateGroupListChanges(
 						applicationName,
 						schema,
 						groupListId.Value,
@@ -141,7 +141,7 @@ partial class MigrationStartupService : IStartupService
 		return allChanges.ToArray();
 	}
 
-	private bool MigrateGroupChanges(
+	private bool MigrateGroupListChanges(
 		string applicationName,
 		ChangeLogSchema schema,
 		int groupListId,

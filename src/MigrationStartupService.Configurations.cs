@@ -10,7 +10,7 @@ using Shared.Storage.QuickBooksSettings;
 
 partial class MigrationStartupService : IStartupService
 {
-    async Task ConfigurateRecentSearches(MigrationInfo migrationInfo, CancellationToken token)
+    async Task MigrateRecentSearches(MigrationInfo migrationInfo, CancellationToken token)
     {
         using (ScopeFactory.BeginScope(StringResolver.LookupString(7583), null))
         {
@@ -25,7 +25,7 @@ partial class MigrationStartupService : IStartupService
         }
     }
 
-    async Task ConfigurateQboSettings(CancellationToken token)
+    async Task MigrateQuickBooksSettings(CancellationToken token)
     {
         using (ScopeFactory.BeginScope(StringResolver.LookupString(7663), null))
         {
@@ -40,7 +40,7 @@ partial class MigrationStartupService : IStartupService
         }
     }
 
-    async Task ConfigurateDynamicSettings(MigrationInfo migrationInfo, CancellationToken token)
+    async Task MigrateDynamicSettings(MigrationInfo migrationInfo, CancellationToken token)
     {
         using (ScopeFactory.BeginScope(StringResolver.LookupString(7463), null))
         {
@@ -49,16 +49,16 @@ partial class MigrationStartupService : IStartupService
             // The four calls share one settings value by reference and run in this order; each
             // works on what the previous one left in it.
             DynamicSettings settings = DynamicSettingsFactory.Create();
-            ApplyDynamicSettings(migrationInfo, ref settings, token);
-            SaveDynamicSettings(ref settings, token);
-            UpdateDynamicSettings(ref settings, token);
-            LoadDynamicSettings(ref settings, token);
+            SelectServerSettings(migrationInfo, ref settings, token);
+            StoreSourceVersion(ref settings, token);
+            ApplyTagShortcuts(ref settings, token);
+            ApplyPinnedTags(ref settings, token);
 
             await settingsDatabase.Write(settings, token).ConfigureAwait(false);
         }
     }
 
-    async Task DoTagLevels(MigrationInfo migrationInfo, CancellationToken token)
+    async Task MigrateTagSources(MigrationInfo migrationInfo, CancellationToken token)
     {
         using (ScopeFactory.BeginScope(StringResolver.LookupString(7426), null))
         {

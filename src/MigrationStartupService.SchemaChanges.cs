@@ -53,7 +53,7 @@ internal partial class MigrationStartupService : IStartupService
         using (ApplicationLog.BeginOperation("Migrate SERVER settings", null))
         {
             var serverSettings = sourceDatabaseReader.ReadServerSettings(
-                startupContext,
+                cipher,
                 migrationInfo,
                 cancellationToken);
 
@@ -207,7 +207,7 @@ internal partial class MigrationStartupService : IStartupService
 
     private Change[] GetFolderChanges(
         string path,
-        int change_log_base_folder,
+        int timelineId,
         Dictionary<int, int> changeLogBaseFolders,
         RandomSequence randomSequence,
         int i,
@@ -217,7 +217,7 @@ internal partial class MigrationStartupService : IStartupService
         // below are not seen by the caller.
         using (ApplicationLog.BeginOperation("Source DOCUMENT LOG", null))
         {
-            var folderByKey = sourceDatabaseReader.ReadFolders(change_log_base_folder, cancellationToken)
+            var folderByKey = sourceDatabaseReader.ReadFolders(timelineId, cancellationToken)
                 .ToArray();
 
             var foldersByKeyDistinct =

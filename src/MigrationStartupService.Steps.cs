@@ -27,16 +27,16 @@ internal partial class MigrationStartupService : IStartupService
         await MigrateStatistics(migrationInfo, cancellationToken).ConfigureAwait(false);
         await MigrateLastActiveTag(cancellationToken).ConfigureAwait(false);
         await MigrateTimesheet(migrationInfo, cancellationToken).ConfigureAwait(false);
-        await MigrateFavorites(cancellationToken).ConfigureAwait(false);
+        await MigrateQuickBooksSettings(cancellationToken).ConfigureAwait(false);
     }
 
-    private async Task MigrateTimesheet(MigrationInfo timesheetItem, CancellationToken cancellationToken)
+    private async Task MigrateTimesheet(MigrationInfo migrationInfo, CancellationToken cancellationToken)
     {
         using (ScopeFactory.Create("Timesheets Migration Time", null))
         {
             MigratorConsoleWriter.Write(new ConsoleEntry.Info("Migrating Timesheets"));
 
-            var timesheets = sourceDatabaseReader.GetTimesheet(timesheetItem, cancellationToken);
+            var timesheets = sourceDatabaseReader.ReadTimesheets(migrationInfo, cancellationToken);
 
             // Timesheets are added one at a time, each write awaited before the next. If an add
             // fails, the ones already added stay in the target and the rest are not attempted.
@@ -74,7 +74,7 @@ internal partial class MigrationStartupService : IStartupService
 
             if (lastTimerDurations != null)
             {
-                await lastActiveTagDatabase.SaveTimerDurationValue(lastTimerDurations, cancellationToken).ConfigureAwait(false);
+                await lastActiveTagDatabase.SaveLastTimerDurations(lastTimerDurations, cancellationToken).ConfigureAwait(false);
             }
 
             var lastPomodoroTag = sourceDatabaseReader.GetLastPomodoroTag(cancellationToken);

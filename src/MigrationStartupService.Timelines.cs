@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using CyveTor.Client.Win.Migrator.Commands.Migrate;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core;
-using Oblatix.ManicTime.Shared;
 using Shared.Storage.Timelines;
 using Shared.Storage.Timelines.ChangeLogs.Schema;
 
@@ -66,35 +65,21 @@ internal partial class MigrationStartupService
     /// </summary>
     private async Task MigrateTags(MigrationInfo migrationInfo, CancellationToken cancellationToken)
     {
-        await ConfigurateDynamicSettings(migrationInfo, cancellationToken).ConfigureAwait(false);
-        await DoTagLevels(migrationInfo, cancellationToken).ConfigureAwait(false);
+        await MigrateDynamicSettings(migrationInfo, cancellationToken).ConfigureAwait(false);
+        await MigrateTagSources(migrationInfo, cancellationToken).ConfigureAwait(false);
     }
 
     private async Task MigrateStatisticsAsync(MigrationInfo migrationInfo, CancellationToken cancellationToken)
     {
         await MigrateStatistics(migrationInfo, cancellationToken).ConfigureAwait(false);
-        await ConfigurateRecentSearches(migrationInfo, cancellationToken).ConfigureAwait(false);
+        await MigrateRecentSearches(migrationInfo, cancellationToken).ConfigureAwait(false);
     }
 
     private async Task MigrateTimesheetsAsync(MigrationInfo migrationInfo, CancellationToken cancellationToken)
     {
         await MigrateTimesheet(migrationInfo, cancellationToken).ConfigureAwait(false);
-        await MigrateFavorites(cancellationToken).ConfigureAwait(false);
+        await MigrateQuickBooksSettings(cancellationToken).ConfigureAwait(false);
     }
-
-    private Task MigrateFavorites(CancellationToken cancellationToken) => ConfigurateQboSettings(cancellationToken);
-
-    private void ApplyDynamicSettings(MigrationInfo migrationInfo, ref DynamicSettings settings, CancellationToken cancellationToken)
-        => SelectServerSettings(migrationInfo, ref settings, cancellationToken);
-
-    private void SaveDynamicSettings(ref DynamicSettings settings, CancellationToken cancellationToken)
-        => StoreSourceVersion(ref settings, cancellationToken);
-
-    private void UpdateDynamicSettings(ref DynamicSettings settings, CancellationToken cancellationToken)
-        => ApplyTagShortcuts(ref settings, cancellationToken);
-
-    private void LoadDynamicSettings(ref DynamicSettings settings, CancellationToken cancellationToken)
-        => ApplyPinnedTags(ref settings, cancellationToken);
 
     internal sealed partial class ChangeLogSelectors
     {
@@ -104,7 +89,7 @@ internal partial class MigrationStartupService
         internal int TimelineOrderKey(SourceTimeline timeline)
             => SourceResolver.GetMachineId(timeline) == ChangeLogSchemas.Application.Name ? 0 : 1;
 
-        internal int TimelineKeyB(SourceTimeline timeline) => timeline.Id;
+        internal int TimelineIdKey(SourceTimeline timeline) => timeline.Id;
     }
 
     internal sealed partial class GroupLookup

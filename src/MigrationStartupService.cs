@@ -38,7 +38,7 @@ internal partial class MigrationStartupService : IStartupService
     private readonly SettingsDatabase settingsDatabase;
     private readonly TagSourceInstanceDatabase tagSourceInstanceDatabase;
     private readonly TagCombinationListDatabase tagCombinationListDatabase;
-    private readonly CipherBase startupContext;
+    private readonly CipherBase cipher;
     private readonly SourceDatabaseReader sourceDatabaseReader;
 
     /// <summary>
@@ -55,7 +55,7 @@ internal partial class MigrationStartupService : IStartupService
         IChangeLogEntityKeyIndexDatabase changeLogEntityKeyIndex, GlobalAppSettings globalAppSettings,
         ProgressReport progressReport, StatisticsDatabase statisticsDatabase, TimesheetDatabase timesheetDatabase,
         LastActiveTagDatabase lastActiveTagDatabase, RecentSearchesDatabase recentSearchesDatabase,
-        QuickBooksSettingsDatabase quickBooksSettingsDatabase, SettingsDatabase settingsDatabase, TagSourceInstanceDatabase tagSourceInstanceDatabase, TagCombinationListDatabase tagCombinationListDatabase, CipherBase startupContext)
+        QuickBooksSettingsDatabase quickBooksSettingsDatabase, SettingsDatabase settingsDatabase, TagSourceInstanceDatabase tagSourceInstanceDatabase, TagCombinationListDatabase tagCombinationListDatabase, CipherBase cipher)
     {
         this.targetCoreDatabase = targetCoreDatabase;
         this.deviceInfoReader = deviceInfoReader;
@@ -71,7 +71,7 @@ internal partial class MigrationStartupService : IStartupService
         this.settingsDatabase = settingsDatabase;
         this.tagSourceInstanceDatabase = tagSourceInstanceDatabase;
         this.tagCombinationListDatabase = tagCombinationListDatabase;
-        this.startupContext = startupContext;
+        this.cipher = cipher;
 
         // The source reader is built once, here, from both the source and the target
         // configuration, and both Apply methods share it.

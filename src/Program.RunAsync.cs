@@ -43,7 +43,7 @@ partial class Program
         var serviceLocator = new ApplicationConfigurator()
             .WithAssembly(typeof(Program).Assembly)
             .WithInstance(commandLine)
-            .WithInstance(new GlobalAppSettings(new MigratorSettingsSourceSource(settings)))
+            .WithInstance(new GlobalAppSettings(new MigratorSettingsSource(settings)))
             .WithInstance<IStartupServiceRegistry>(registry)
             .WithInstance(new ProgressReport())
             .Configure();

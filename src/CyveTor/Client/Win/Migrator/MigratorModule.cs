@@ -49,9 +49,9 @@ namespace CyveTor.Client.Win.Migrator
         }
     }
 
-    public class MigratorSettingsSourceSource : MemorySettingsSource, IDynamicSettingsSourceUpdater
+    public class MigratorSettingsSource : MemorySettingsSource, IDynamicSettingsSourceUpdater
     {
-        public MigratorSettingsSourceSource(DynamicSettings settings) : base(settings)
+        public MigratorSettingsSource(DynamicSettings settings) : base(settings)
         {
         }
 

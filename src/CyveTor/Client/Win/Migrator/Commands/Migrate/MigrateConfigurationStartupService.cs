@@ -27,7 +27,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate
         private string _workingSourceDatabasePath;
         private string _finalTargetDatabasePath;
         private string _password;
-        private string _targetDatabasePath;
+        private string _workingTargetDatabasePath;
 
         public MigrateConfigurationStartupService(
             GlobalAppSettings appSettings,
@@ -55,7 +55,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate
             var sourceFile = globalAppSettings.Get(GlobalAppSettingKey.InitializationSource)?.ToString() ?? ClientDb4FileName;
 
             _sourceDatabasePath = Path.Combine(globalAppSettings.SourceDatabaseDirectory, sourceFile);
-            _targetDatabasePath = Path.Combine(globalAppSettings.StorageSettings.TargetDatabaseDirectory, GetWorkingFileName(CoreDbFileName));
+            _workingTargetDatabasePath = Path.Combine(globalAppSettings.StorageSettings.TargetDatabaseDirectory, GetWorkingFileName(CoreDbFileName));
             _finalTargetDatabasePath = Path.Combine(globalAppSettings.SourceDatabaseDirectory, CoreDbFileName);
             _workingSourceDatabasePath = Path.Combine(globalAppSettings.StorageSettings.TargetDatabaseDirectory, GetWorkingFileName(sourceFile));
 
@@ -89,10 +89,10 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate
             builder.RegisterInstance(configuration);
             builder.Update(_container);
 
-            if (File.Exists(_targetDatabasePath))
-                File.Delete(_targetDatabasePath);
+            if (File.Exists(_workingTargetDatabasePath))
+                File.Delete(_workingTargetDatabasePath);
 
-            var connectionString = _sqliteConnectionStringFactory.Create(_targetDatabasePath, "", true);
+            var connectionString = _sqliteConnectionStringFactory.Create(_workingTargetDatabasePath, "", true);
 
             using (var updater = await _appSettings.BeginUpdateAsync(CancellationToken.None).ConfigureAwait(false))
             {
@@ -110,7 +110,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate
             {
                 var globalAppSettings = _appSettings.Value;
                 MigratorConsoleWriter.Write(new ConsoleEntry.Info("Converting to Core database..."));
-                File.Move(_targetDatabasePath, _finalTargetDatabasePath);
+                File.Move(_workingTargetDatabasePath, _finalTargetDatabasePath);
 
                 if (string.IsNullOrEmpty((string)globalAppSettings.Get(GlobalAppSettingKey.InitializationSource)))
                 {

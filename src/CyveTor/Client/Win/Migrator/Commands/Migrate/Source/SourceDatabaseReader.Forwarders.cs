@@ -57,12 +57,12 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 
         public IEnumerable<SourceGroup> ReadGroupsByKey(string[] groupKeys, CancellationToken cancellationToken) => ReadGroupEntities("Key", groupKeys, cancellationToken);
 
-        public IEnumerable<SourceGroup> GetGroupList(int[] groupIds, CancellationToken cancellationToken) => ReadGroupEntities("Id", groupIds.Cast<object>(), cancellationToken);
+        public IEnumerable<SourceGroup> ReadGroupsById(int[] groupIds, CancellationToken cancellationToken) => ReadGroupEntities("Id", groupIds.Cast<object>(), cancellationToken);
 
         /// <summary>
         /// The group lists with the ids of the groups in each.
         /// </summary>
-        public IEnumerable<SourceGroupList> GetGroupListList(int[] groupListIds, CancellationToken cancellationToken)
+        public IEnumerable<SourceGroupList> ReadGroupListsWithGroupIds(int[] groupListIds, CancellationToken cancellationToken)
         {
             ILookup<int, int> groupIds;
             using (var connection = OpenConnection(cancellationToken))
@@ -85,7 +85,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         /// The timesheets in their old order, each timeline id mapped to its new timeline's id
         /// (null when that timeline was not migrated).
         /// </summary>
-        public IEnumerable<Timesheet> GetTimesheet(MigrationInfo migrationInfo, CancellationToken cancellationToken)
+        public IEnumerable<Timesheet> ReadTimesheets(MigrationInfo migrationInfo, CancellationToken cancellationToken)
         {
             return GetTimesheets(cancellationToken).Select(t => new Timesheet
             {

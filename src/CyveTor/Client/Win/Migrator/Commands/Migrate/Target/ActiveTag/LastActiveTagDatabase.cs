@@ -60,7 +60,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.ActiveTag
             return UpdateLastStopwatchTagAsync(new LastStopwatchTag(source.LastTags, source.LastNotes), cancellationToken);
         }
 
-        public Task SaveTimerDurationValue(SourceLastTimerDurations source, CancellationToken cancellationToken)
+        public Task SaveLastTimerDurations(SourceLastTimerDurations source, CancellationToken cancellationToken)
         {
             return UpdateLastTimerDurationsAsync(new LastTimerDurations(source.LastTimerDurationList?
                 .Select(d => new LastDurationKeyValuePair(d.Key, d.Value)).ToList()), cancellationToken);

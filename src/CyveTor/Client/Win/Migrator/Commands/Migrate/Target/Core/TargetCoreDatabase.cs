@@ -132,7 +132,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
             }
         }
 
-        public Task CreateChangeRowAsync(IDatabaseTransaction transaction, string changeLogkey,
+        public Task CreateChangeRowAsync(IDatabaseTransaction transaction, string changeLogKey,
             int lastSequence, int contentId, CancellationToken cancellationToken)
         {
             using (Log.Info("Inserting change row"))
@@ -141,7 +141,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
                 // parameters; the sequence number becomes the row ID, so each lastSequence can
                 // appear only once per change log.
                 var sql =
-                    "insert into " + TimelineTables.GetChangesTableName(changeLogkey) +
+                    "insert into " + TimelineTables.GetChangesTableName(changeLogKey) +
                     " (ID, ContentIndex) values (@last_sequence, @content_index)";
                 return transaction.ExecuteAsync(sql,
                     DbQueryParameter.Create("@last_sequence", lastSequence),
