@@ -47,13 +47,6 @@ internal static class Log
     }
 }
 
-internal static class Logger
-{
-    public static IDisposable StartScope(string name, object context) => OperationTimer.Start(name, context);
-
-    public static void Warning(string message) => Log.Warning(message);
-}
-
 internal static class ScopeFactory
 {
     public static IDisposable Create(string name, object context) => OperationTimer.Start(name, context);

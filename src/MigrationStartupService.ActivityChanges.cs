@@ -64,7 +64,7 @@ partial class MigrationStartupService : IStartupService
 
 		if (folderIds.Any())
 		{
-			EnumerableHelper.Each(this.sourceDatabaseReader.GetFolderList(folderIds, token), f => folderDictionary.Add(f.Id, f));
+			EnumerableHelper.Each(this.sourceDatabaseReader.ReadSourceFolders(folderIds, token), f => folderDictionary.Add(f.Id, f));
 			var missingFolderIds = folderIds.Where(id => !folderDictionary.ContainsKey(id)).ToArray();
 
 			if (missingFolderIds.Any())

@@ -48,7 +48,7 @@ partial class MigrationStartupService : IStartupService
 
             // The four calls share one settings value by reference and run in this order; each
             // works on what the previous one left in it.
-            DynamicSettings settings = DynamicSettingsFactory.Create();
+            DynamicSettings settings = new DynamicSettings();
             SelectServerSettings(migrationInfo, ref settings, token);
             StoreSourceVersion(ref settings, token);
             ApplyTagShortcuts(ref settings, token);

@@ -133,8 +133,8 @@ internal partial class MigrationStartupService : IStartupService
 						// A batch whose activities were all skipped yields no changes and keeps the range.
 						if ( mergedChanges.Any() )
 						{
-							firstSequence = firstSequence ?? SequenceBuilder.FromChange( mergedChanges.First() );
-							lastSequence = SequenceBuilder.FromChange( mergedChanges.Last() );
+							firstSequence = firstSequence ?? SequenceFactory.FromChange( mergedChanges.First() );
+							lastSequence = SequenceFactory.FromChange( mergedChanges.Last() );
 							maxSortKey = mergedChanges.Max( ChangeLogSelectors.Instance.ChangeSortKey );
 						}
 						EnumerableHelper.Each<Change>( mergedChanges, changeCallback );

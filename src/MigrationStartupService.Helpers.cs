@@ -248,11 +248,6 @@ internal partial class MigrationStartupService
         public static RandomSequence FromChange(Change change) => change.Sequence;
     }
 
-    private static class SequenceBuilder
-    {
-        public static RandomSequence FromChange(Change change) => SequenceFactory.FromChange(change);
-    }
-
     private static class PairSelector
     {
         public static int Select(Tuple<int, int> counts) => counts.Item2;

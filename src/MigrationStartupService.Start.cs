@@ -37,7 +37,7 @@ internal partial class MigrationStartupService : IStartupService
     public async Task<StartupServiceStartResult> StartAsync(CancellationToken cancellationToken)
     {
         // Read before MigrateDatabaseSettingsAsync writes any settings, and shared by all later steps.
-        MigrationInfo migrationInfo = MigrateConfiguration.GetMigration();
+        MigrationInfo migrationInfo = new MigrationInfo();
 
         await MigrateDatabaseSettingsAsync(cancellationToken).ConfigureAwait(false);
 
@@ -57,14 +57,14 @@ internal partial class MigrationStartupService : IStartupService
 
     private async Task MigrateDatabaseSettingsAsync(CancellationToken cancellationToken)
     {
-        using (IDisposable scope = Logger.StartScope(StringResolver.LookupString(8182), null))
+        using (ScopeFactory.Create(StringResolver.LookupString(8182), null))
         {
             SourceDatabaseSettings settings = sourceDatabaseReader.ReadSettings(cancellationToken);
             // With no source settings, nothing is written to global app settings or to the target
             // database.
             if (settings == null)
             {
-                Logger.Warning(StringResolver.LookupString(8167));
+                Log.Warning(StringResolver.LookupString(8167));
                 return;
             }
 

@@ -4,7 +4,6 @@ using CyveTor.Client.Win.Migrator.Commands.Migrate;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.ActiveTag;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.PinnedTags;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.RecentSearch;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Statistics;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagShortcuts;
@@ -104,7 +103,7 @@ internal partial class MigrationStartupService : IStartupService
             // written as an empty list and any value already stored stays in place.
             if (rules.Any())
             {
-                settingsDynamic = DynamicSettingsWriter.With(settingsDynamic, StringResolver.LookupString(7816), rules);
+                settingsDynamic = settingsDynamic.AddOrUpdate(StringResolver.LookupString(7816), rules);
             }
         }
     }
@@ -116,12 +115,12 @@ internal partial class MigrationStartupService : IStartupService
         // written even when it is empty.
         using (ScopeFactory.Start(StringResolver.LookupString(7909), null))
         {
-            var list = PinnedTagReader.GetPinnedTags(sourceDatabaseReader, cancellationToken);
+            var list = sourceDatabaseReader.GetPinnedTags(cancellationToken);
             // Only null skips the write. An empty pinned list still replaces whatever the settings
             // held under this key.
             if (list != null)
             {
-                settingsDynamic = DynamicSettingsWriter.With(settingsDynamic, StringResolver.LookupString(7892), list);
+                settingsDynamic = settingsDynamic.AddOrUpdate(StringResolver.LookupString(7892), list);
             }
         }
     }

@@ -31,16 +31,6 @@ namespace Oblatix.ManicTime.Shared
         }
     }
 
-    public static class DynamicSettingsWriter
-    {
-        public static DynamicSettings With(DynamicSettings settings, string key, object value) => settings.AddOrUpdate(key, value);
-    }
-
-    public static class DynamicSettingsFactory
-    {
-        public static DynamicSettings Create() => new DynamicSettings();
-    }
-
     public static class DictionaryExtensions
     {
         public static void AddRange<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, IEnumerable<KeyValuePair<TKey, TValue>> items)

@@ -17,10 +17,5 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate
             _sourceDatabasePath = sourceDatabasePath;
             _databasePassword = databasePassword;
         }
-
-        /// <summary>
-        /// A new, empty set of mappings for one migration run.
-        /// </summary>
-        public static MigrationInfo GetMigration() => new MigrationInfo();
     }
 }

@@ -51,8 +51,6 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 
         public IEnumerable<SourceFolder> ReadSourceFolders(int[] folderIds, CancellationToken cancellationToken) => GetFolders(folderIds, cancellationToken);
 
-        public IEnumerable<SourceFolder> GetFolderList(int[] folderIds, CancellationToken cancellationToken) => GetFolders(folderIds, cancellationToken);
-
         public IEnumerable<SourceFolder> ReadFolders(int timelineId, CancellationToken cancellationToken) => GetFolders(timelineId, cancellationToken);
 
         public IEnumerable<SourceGroup> ReadGroupsByKey(string[] groupKeys, CancellationToken cancellationToken) => ReadGroupEntities("Key", groupKeys, cancellationToken);

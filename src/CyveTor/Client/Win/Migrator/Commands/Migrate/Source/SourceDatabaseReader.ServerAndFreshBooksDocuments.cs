@@ -23,7 +23,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 
 			foreach (var row in connection.ReadRows(query))
 			{
-				var sourceDocument = JsonConvert.DeserializeObject<Server.SourceServerDocument>(row[0].ToString(), JsonSettingsProvider.GetSerializerSettings());
+				var sourceDocument = JsonConvert.DeserializeObject<Server.SourceServerDocument>(row[0].ToString(), JsonSettingsProvider.GetSettings());
 				// The Revision column overrides any revision read from the JSON. Column indexes
 				// follow the SELECT order, so keep both in step.
 				sourceDocument!.Revision = Convert.ToInt32(row[1]);
@@ -61,7 +61,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 
 			foreach (var row in connection.ReadRows(query))
 			{
-				var sourceDocument = JsonConvert.DeserializeObject<Plugins.FreshBooks.SourceFreshBooksDailyTimeEntryPerProjectDocument>(Convert.ToString(row[0]), JsonSettingsProvider.GetSerializerSettings());
+				var sourceDocument = JsonConvert.DeserializeObject<Plugins.FreshBooks.SourceFreshBooksDailyTimeEntryPerProjectDocument>(Convert.ToString(row[0]), JsonSettingsProvider.GetSettings());
 				// Date and ProjectId come from the table columns and replace any values
 				// deserialized from the document.
 				sourceDocument!.Date = Convert.ToString(row[1]);

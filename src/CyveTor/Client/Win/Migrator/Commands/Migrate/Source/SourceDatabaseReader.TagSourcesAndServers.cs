@@ -26,7 +26,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
                 foreach (var tagSourceInstanceDocumentRow in tagSourceInstanceDocumentRows.AsEnumerable())
                 {
                     // Column 1 holds the JSON body of the document and column 0 holds the row key.
-                    var doc = JsonConvert.DeserializeObject<TagSource.SourceTagSourceInstanceDocument>((string)tagSourceInstanceDocumentRow[1], JsonSettingsProvider.CreateSerializerSettings());
+                    var doc = JsonConvert.DeserializeObject<TagSource.SourceTagSourceInstanceDocument>((string)tagSourceInstanceDocumentRow[1], JsonSettingsProvider.GetSettings());
                     // Assigned after deserializing, so the row key always replaces any Id carried
                     // in the JSON.
                     doc.Id = (int)tagSourceInstanceDocumentRow[0];
@@ -51,7 +51,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
                     var sql = "SELECT Id, Type, TagSourceInstanceID, TagSourceID, Document, LocalTimestamp from TagSourceInstanceCacheDocumentModel";
                     foreach (var tagSourceInstanceCacheDocumentRow in databaseConnection.ExecuteRows(sql))
                     {
-                        var doc = JsonConvert.DeserializeObject<TagSource.SourceTagSourceInstanceCacheDocument>((string)tagSourceInstanceCacheDocumentRow[4], JsonSettingsProvider.CreateSerializerSettings());
+                        var doc = JsonConvert.DeserializeObject<TagSource.SourceTagSourceInstanceCacheDocument>((string)tagSourceInstanceCacheDocumentRow[4], JsonSettingsProvider.GetSettings());
                         doc.Id = (int)tagSourceInstanceCacheDocumentRow[0];
                         yield return doc;
                     }

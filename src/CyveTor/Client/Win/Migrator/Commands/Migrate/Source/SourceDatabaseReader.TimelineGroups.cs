@@ -62,7 +62,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 			cancellationToken.ThrowIfCancellationRequested();
 			var sql = string.Concat(
 				StringResolver.LookupString(2528),
-				string.Join(StringResolver.LookupString(8180), groupNames.Select(GroupingSelectors.Instance.NormalizeName)),
+				string.Join(StringResolver.LookupString(8180), groupNames.Select(GroupingSelectors.Instance.NormalizeText)),
 				StringResolver.LookupString(2270));
 			foreach (var row in connection.RunQuery(sql))
 			{

@@ -56,8 +56,6 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         /// A name ready to stand inside a quoted SQL literal: quotes are doubled.
         /// </summary>
         public string NormalizeText(string text) => text?.Replace("'", "''");
-
-        public string NormalizeName(string name) => NormalizeText(name);
     }
 
     public static class JsonSettingsProvider
@@ -66,9 +64,5 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         /// The settings the stored JSON documents are read with.
         /// </summary>
         public static JsonSerializerSettings GetSettings() => new JsonSerializerSettings();
-
-        public static JsonSerializerSettings CreateSerializerSettings() => GetSettings();
-
-        public static JsonSerializerSettings GetSerializerSettings() => GetSettings();
     }
 }
