@@ -38,7 +38,7 @@ internal partial class MigrationStartupService : IStartupService
 			// Progress weight is this timeline's share of the total scale; integer math truncates,
 			// e.g. scale 1000, 30 of 120 items gives 250. Throws if totalSourceItemCount is zero.
 			run.Progress = this.progressReport.GetReporter( sourceItemCount, StateCodes.GetScale( 3 ) * sourceItemCount / totalSourceItemCount );
-			run.ChangeLog = await this.targetCoreDatabase.GetChangeLogAsync( databaseTransaction, TimelineIdResolver.GetId( destinationTimeline ), cancellationToken ).ConfigureAwait( false );
+			run.ChangeLog = await this.targetCoreDatabase.GetChangeLogAsync( databaseTransaction, TimelineChangeLogKeys.GetKey( destinationTimeline ), cancellationToken ).ConfigureAwait( false );
 			Dictionary<int, int> folderIdMap = new Dictionary<int, int>();
 			Dictionary<int, int> groupIdMap = new Dictionary<int, int>();
 			Dictionary<int, int> groupListIdMap = new Dictionary<int, int>();
@@ -52,7 +52,7 @@ internal partial class MigrationStartupService : IStartupService
 			Action<Change> changeCallback = run.HandleChange;
 			// Changes already in the log are loaded first so the id and name maps are filled
 			// before new records are built from them.
-			Change[] baseChanges = ChangeLogLoader.Load( this, SourceResolver.GetMachineId( sourceTimeline ), TimelineKeys.GetKey( destinationTimeline ), folderIdMap, groupIdMap, namesById, groupIdsByKey, cancellationToken );
+			Change[] baseChanges = ChangeLogLoader.Load( this, SourceResolver.GetSchemaName( sourceTimeline ), TimelineKeys.GetKey( destinationTimeline ), folderIdMap, groupIdMap, namesById, groupIdsByKey, cancellationToken );
 
 			Change change = baseChanges.FirstOrDefault();
 			RandomSequence firstSequence;
@@ -88,7 +88,7 @@ internal partial class MigrationStartupService : IStartupService
 
 			// Collected changes continue from the loaded range, so they take the current max
 			// sequence and counter as their starting point.
-			Change[] folderChanges = ChangeCollector.Collect( this, SourceResolver.GetMachineId( sourceTimeline ), SourceActivityReader.GetId( sourceTimeline ), folderIdMap, lastSequence, maxSortKey, cancellationToken );
+			Change[] folderChanges = ChangeCollector.Collect( this, SourceResolver.GetSchemaName( sourceTimeline ), SourceActivityReader.GetId( sourceTimeline ), folderIdMap, lastSequence, maxSortKey, cancellationToken );
 			if ( firstSequence == null )
 			{
 				Change firstFolderChange = folderChanges.FirstOrDefault();
@@ -129,7 +129,7 @@ internal partial class MigrationStartupService : IStartupService
 					logBatch = null;
 					using ( ScopeFactory.Create( StringResolver.LookupString( 7221 ), null ) )
 					{
-						Change[] mergedChanges = ChangeMerger.Merge( this, SourceResolver.GetMachineId( sourceTimeline ), TimelineKeys.GetKey( destinationTimeline ), bulk, folderIdMap, groupIdMap, groupListIdMap, namesById, groupIdsByKey, groupListIdsByKey, activityIdMap, lastSequence, maxSortKey, cancellationToken );
+						Change[] mergedChanges = ChangeMerger.Merge( this, SourceResolver.GetSchemaName( sourceTimeline ), TimelineKeys.GetKey( destinationTimeline ), bulk, folderIdMap, groupIdMap, groupListIdMap, namesById, groupIdsByKey, groupListIdsByKey, activityIdMap, lastSequence, maxSortKey, cancellationToken );
 						// A batch whose activities were all skipped yields no changes and keeps the range.
 						if ( mergedChanges.Any() )
 						{
@@ -174,7 +174,7 @@ internal partial class MigrationStartupService : IStartupService
 
 			using ( ScopeFactory.Create( StringResolver.LookupString( 7410 ), null ) )
 			{
-				global::System.Tuple<int, int> counts = await CountQuery.ExecuteAsync( this, databaseTransaction, run.PendingChanges, run.ChangeCount, ChangeLogKeys.GetKey( run.ChangeLog ), KeyFormatter.Format( ChangeLogExtractor.GetChangeLog( run.ChangeLog ) ), true, cancellationToken ).ConfigureAwait( false );
+				global::System.Tuple<int, int> counts = await PendingChangeWriter.WriteAsync( this, databaseTransaction, run.PendingChanges, run.ChangeCount, ChangeLogKeys.GetKey( run.ChangeLog ), KeyFormatter.Format( ChangeLogExtractor.GetChangeLog( run.ChangeLog ) ), true, cancellationToken ).ConfigureAwait( false );
 				run.ChangeCount = PairSelector.Select( counts );
 			}
 			run.Progress( sourceItemCount );

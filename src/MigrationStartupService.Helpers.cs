@@ -56,7 +56,7 @@ internal partial class MigrationStartupService
 
         public async Task FlushPendingAsync(CancellationToken cancellationToken)
         {
-            var counts = await CountQuery.ExecuteAsync(Context.Owner, Context.Transaction, PendingChanges, ChangeCount, ChangeLog.Key,
+            var counts = await PendingChangeWriter.WriteAsync(Context.Owner, Context.Transaction, PendingChanges, ChangeCount, ChangeLog.Key,
                 ChangeLog.ChangeLog.Key, false, cancellationToken).ConfigureAwait(false);
             ChangeCount = counts.Item2;
         }
@@ -65,7 +65,7 @@ internal partial class MigrationStartupService
     /// <summary>
     /// Writes the pending changes and returns how many were written and the last content id used.
     /// </summary>
-    private static class CountQuery
+    private static class PendingChangeWriter
     {
         private const int ChangesPerContent = 100;
 
@@ -74,7 +74,7 @@ internal partial class MigrationStartupService
         /// chunk's last sequence, pointing at it. The pending list is emptied before the first
         /// await, so changes added meanwhile wait for the next flush. The last flush writes alike.
         /// </summary>
-        public static async Task<Tuple<int, int>> ExecuteAsync(MigrationStartupService owner, IDatabaseTransaction transaction,
+        public static async Task<Tuple<int, int>> WriteAsync(MigrationStartupService owner, IDatabaseTransaction transaction,
             List<Change> pending, int contentId, string changeLogKey, string tableKey, bool isLastFlush, CancellationToken cancellationToken)
         {
             var changes = pending.ToArray();
@@ -159,7 +159,7 @@ internal partial class MigrationStartupService
     /// </summary>
     private static class SourceResolver
     {
-        public static string GetMachineId(SourceTimeline timeline) => timeline.Name;
+        public static string GetSchemaName(SourceTimeline timeline) => timeline.Name;
     }
 
     private static class SourceActivityReader
@@ -213,9 +213,9 @@ internal partial class MigrationStartupService
         public static string GetKey(Timeline timeline) => timeline.Key;
     }
 
-    private static class TimelineIdResolver
+    private static class TimelineChangeLogKeys
     {
-        public static string GetId(Timeline timeline) => timeline.ChangeLogKey;
+        public static string GetKey(Timeline timeline) => timeline.ChangeLogKey;
     }
 
     private static class PendingCounter

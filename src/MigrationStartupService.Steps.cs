@@ -103,7 +103,7 @@ internal partial class MigrationStartupService : IStartupService
             // Each statistic names its group as the change log of its timeline's schema holds it.
             var schemaNames = sourceDatabaseReader.GetTimelines(cancellationToken)
                 .Where(t => migrationInfo.SourceTimelineIdToTargetTimelineMap.ContainsKey(t.Id))
-                .ToDictionary(t => t.Id, SourceResolver.GetMachineId);
+                .ToDictionary(t => t.Id, SourceResolver.GetSchemaName);
             var groups = sourceDatabaseReader.GetGroups(statisticsGroups.Select(s => s.GroupId).Distinct().ToArray(), cancellationToken)
                 .ToDictionary(g => g.Id);
             var groupLists = sourceDatabaseReader.GetGroupLists(statisticsGroups.Select(s => s.GroupListId).Distinct().ToArray(), cancellationToken)

@@ -24,7 +24,7 @@ internal partial class MigrationStartupService
                 .ConfigureAwait(false);
             foreach (var sourceTimeline in SortTimelines(sourceDatabaseReader.GetTimelines(cancellationToken)).ToArray())
             {
-                var timeline = await timelineService.CreateTimelineAsync(transaction, SourceResolver.GetMachineId(sourceTimeline),
+                var timeline = await timelineService.CreateTimelineAsync(transaction, SourceResolver.GetSchemaName(sourceTimeline),
                     sourceTimeline.Name, cancellationToken).ConfigureAwait(false);
                 var view = await targetCoreDatabase.CreateViewTimelineAsync(transaction, sourceTimeline, TimelineKeys.GetKey(timeline),
                     migrationInfo, cancellationToken).ConfigureAwait(false);
@@ -87,7 +87,7 @@ internal partial class MigrationStartupService
         /// Application timelines sort first: only they fill the shared activity id map.
         /// </summary>
         internal int TimelineOrderKey(SourceTimeline timeline)
-            => SourceResolver.GetMachineId(timeline) == ChangeLogSchemas.Application.Name ? 0 : 1;
+            => SourceResolver.GetSchemaName(timeline) == ChangeLogSchemas.Application.Name ? 0 : 1;
 
         internal int TimelineIdKey(SourceTimeline timeline) => timeline.Id;
     }
