@@ -43,9 +43,9 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate
             _tempFileHandler = tempFileHandler;
         }
 
-        private void Initialize(MigrateConfiguration initializeDatabaseConfiguration, CancellationToken cancellationToken)
+        private void Initialize(MigrateConfiguration configuration, CancellationToken cancellationToken)
         {
-            SdfDatabaseUpgrader.UpgradeAsync(initializeDatabaseConfiguration.SourceDatabasePath, initializeDatabaseConfiguration.DatabasePassword)
+            SdfDatabaseUpgrader.UpgradeAsync(configuration.SourceDatabasePath, configuration.DatabasePassword)
                 .Wait(cancellationToken);
         }
 

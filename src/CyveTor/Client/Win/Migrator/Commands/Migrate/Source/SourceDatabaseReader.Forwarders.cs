@@ -119,9 +119,9 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         public TagCombinationListDto[] ReadTagCombinations(Dictionary<int, int> migratedTagSourceInstanceIdMap, CancellationToken cancellationToken) =>
             TagSourceHelper.CreateTagSourceInstanceCacheDocuments(this, migratedTagSourceInstanceIdMap, cancellationToken);
 
-        public IEnumerable<SourceTagSourceInstanceDocument> ReadAllTagSourceInstanceDocument(CancellationToken cancellationToken) => ReadTagSourceInstanceDocuments(cancellationToken);
+        public IEnumerable<SourceTagSourceInstanceDocument> ReadAllTagSourceInstanceDocuments(CancellationToken cancellationToken) => ReadTagSourceInstanceDocuments(cancellationToken);
 
-        public IEnumerable<SourceTagSourceInstanceCacheDocument> ReadAllTagSourceInstanceCacheDocument(CancellationToken cancellationToken) => GetTagSourceInstanceCacheDocuments(cancellationToken);
+        public IEnumerable<SourceTagSourceInstanceCacheDocument> ReadAllTagSourceInstanceCacheDocuments(CancellationToken cancellationToken) => GetTagSourceInstanceCacheDocuments(cancellationToken);
 
         /// <summary>
         /// The state a plugin kept in the table named like T without its "Source" prefix.

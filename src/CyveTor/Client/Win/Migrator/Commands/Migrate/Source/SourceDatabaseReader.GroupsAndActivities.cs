@@ -43,7 +43,7 @@ and (" + queryString + @") ORDER BY (" + columns + @");";
                 // Maps each child group to all of its parent ids; a child listed under several
                 // parents keeps every one of them.
                 Dictionary<int, int[]> groupParents = connection.GetRowData($"SELECT ParentGroupId, ChildGroupId FROM TagTag WHERE ChildGroupTypeInt IN ({queryString})")
-                    .Select(row => new { A = Convert.ToInt32(row[0]), B = Convert.ToInt32(row[1]) }).GroupBy(i => i.B).ToDictionary(i => i.Key, i => i.Select(u => u.A).ToArray());
+                    .Select(row => new { ParentId = Convert.ToInt32(row[0]), ChildId = Convert.ToInt32(row[1]) }).GroupBy(i => i.ChildId).ToDictionary(i => i.Key, i => i.Select(u => u.ParentId).ToArray());
 
                 cancellationToken.ThrowIfCancellationRequested();
                 string query = @"SELECT Id, GroupTypeInt, ActivityCount, Text FROM Tag WHERE GroupTypeInt IN (" + queryString + @")";

@@ -22,10 +22,10 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
                 StringResolver.LookupString(2270));
             // Cancellation is checked again for each row, so a long result can be stopped part
             // way. The throw ends the iterator and disposes the connection and scope.
-            foreach (var paramters in connection.RunQuery(sql))
+            foreach (var row in connection.RunQuery(sql))
             {
                 cancellationToken.ThrowIfCancellationRequested();
-                var values = paramters.AsValues();
+                var values = row.AsValues();
 
                 // The column positions must match the order selected by the query text. Calling
                 // .Value on columns 0 and 2 throws if either is null, while columns 1 and 3 may be

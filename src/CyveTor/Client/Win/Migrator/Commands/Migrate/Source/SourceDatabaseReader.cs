@@ -116,7 +116,7 @@ WHERE SourceType = '{SourceServerTagSourceSettings.SourceTypeName}'
 
             // ParentKey is the only nullable column here. Root folders can come back with a null
             // ParentKey.
-            var timelines = connection.Query(sql, r => new SourceFolder
+            var folders = connection.Query(sql, r => new SourceFolder
             {
                 Id = r.GetInt32(0),
                 CreatedAt = r.GetDateTime(1),
@@ -127,7 +127,7 @@ WHERE SourceType = '{SourceServerTagSourceSettings.SourceTypeName}'
                 InternalIsDeleted = r.GetBoolean(6),
             });
 
-            foreach (var folder in timelines)
+            foreach (var folder in folders)
             {
                 yield return folder;
             }
@@ -284,7 +284,7 @@ WHERE Id IN({ids})
 
             // JsonProperties is the only column checked for DBNull. Name must never be null, or
             // GetString throws.
-            var groups = connection.Query(sql, r => new SourceGroupList
+            var groupLists = connection.Query(sql, r => new SourceGroupList
             {
                 Id = r.GetInt32(0),
                 Name = r.GetString(1),
@@ -293,7 +293,7 @@ WHERE Id IN({ids})
                 JsonProperties = r.IsDBNull(2) ? null : r.GetString(2),
             });
 
-            foreach (var groupList in groups)
+            foreach (var groupList in groupLists)
             {
                 yield return groupList;
             }

@@ -46,13 +46,13 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
         {
             using (Log.Info("Getting change log"))
             {
-                var changeLogsDto = await sqlDocumentDatabase.GetAsync<ChangeLogDto>(transaction,
+                var changeLogDtos = await sqlDocumentDatabase.GetAsync<ChangeLogDto>(transaction,
                     DocumentQuery.All.WithKeys(changeLogKey), cancellationToken)
                     .ConfigureAwait(false);
 
                 // SingleOrDefault yields null when no document has the key and throws when more
                 // than one does.
-                return ChangeLogDtoEx.ToChangeLog(changeLogsDto.SingleOrDefault());
+                return ChangeLogDtoEx.ToChangeLog(changeLogDtos.SingleOrDefault());
             }
         }
 

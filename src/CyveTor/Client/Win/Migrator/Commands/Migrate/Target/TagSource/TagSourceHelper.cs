@@ -16,7 +16,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource
         {
             // Each pair keeps the source instance id so the caller can map it to the new
             // identifier later.
-            return sourceDatabaseReader.ReadAllTagSourceInstanceDocument(cancellationToken)
+            return sourceDatabaseReader.ReadAllTagSourceInstanceDocuments(cancellationToken)
                 .SelectIf(sourceDatabaseReader, migrationInfo, cancellationToken)
                 .Select(c => new Tuple<int, TagSourceInstanceDocument>(c.DocumentId, c.ToTagSourceInstanceDocument()))
                 .ToArray();
@@ -27,7 +27,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource
         {
             // Materialized once because every map entry does a linear search over it; an
             // unmaterialized sequence would re-read the source for each instance.
-            var tagSourceInstanceCacheDocuments = sourceDatabaseReader.ReadAllTagSourceInstanceCacheDocument(cancellationToken)
+            var tagSourceInstanceCacheDocuments = sourceDatabaseReader.ReadAllTagSourceInstanceCacheDocuments(cancellationToken)
                 .ToArray();
             
             // Iterates the migrated-id map, not the cache documents, so only instances that were
